@@ -1,0 +1,153 @@
+using System.IO;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Ink;
+using System.Windows.Media.Animation;
+using System.Windows.Resources;
+using Microsoft.Xna.Framework.Graphics;
+using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Media;
+
+using Noodles.Game;
+
+namespace Noodles.Rendering
+{
+    /// <summary>
+    /// Wraps a texture with a draw scale. Bounds stay in texture pixels. GetWidth and GetHeight
+    /// apply the scale and truncate, so 101 px at 0.5 gives 50.
+    /// </summary>
+    public class Image
+    {
+        internal Texture2D Texture { get; private set; }
+        internal Rectangle m_bounds;
+        private float m_scale = 1.0f;
+
+        internal Image(Texture2D src, float scale)
+        {
+            Texture = src;
+            m_scale = scale;
+            m_bounds = new Rectangle(src.Bounds.X, src.Bounds.Y, src.Bounds.Width, src.Bounds.Height);
+        }
+
+        public Rectangle Bounds()
+        {
+            return m_bounds;
+        }
+
+        public int GetWidth()
+        {
+            return (int)(Texture.Width * m_scale);
+        }
+
+        public int GetHeight()
+        {
+            return (int)(Texture.Height * m_scale);
+        }
+
+        public int GetTextureWidth()
+        {
+            return Texture.Width;
+        }
+
+        public int GetTextureHeight()
+        {
+            return Texture.Height;
+        }
+
+        public float GetScaling()
+        {
+            return m_scale;
+        }
+
+        static public Image GetImage(string filename)
+        {
+            return GetImage(filename, 1.0f);
+        }
+
+        static public Image GetImage(string filename, float imageScale)
+        {
+            // Pipeline textures are used as loaded. Only the stream paths premultiply here.
+            Texture2D texture = XnaGame.Instance.Content.Load<Texture2D>(filename);
+            Image img = new Image(texture, imageScale);
+            return img;
+        }
+
+        static public Image GetImage(IO.Stream stream, float imageScale)
+        {
+            GraphicsDevice device = XnaGame.Instance.GraphicsDevice;
+            Texture2D @file = Texture2D.FromStream(device, stream.BaseStream());
+            // Rewinds so the caller can read the stream again.
+            stream.Seek(0, IO.SeekOrigin.Begin);
+
+            return new Image(InitializeTextureLoadedFromStream(@file), imageScale);
+        }
+
+        /// <summary>
+        /// Returns a render target copy whose RGB is multiplied by alpha, with alpha kept. A pixel
+        /// (200, 100, 0, 128) becomes about (100, 50, 0, 128).
+        /// </summary>
+        static Texture2D InitializeTextureLoadedFromStream(Texture2D @file)
+        {
+            GraphicsDevice device = Noodles.Game.XnaGame.Instance.GraphicsDevice;
+
+            // Render into a new target so the colors can be premultiplied by the alpha
+            RenderTarget2D scratch = new RenderTarget2D(device, @file.Width, @file.Height);
+
+            // Blend to multiply the colors by the alpha (don't touch the alpha)
+            BlendState blendColor = new BlendState()
+            {
+                AlphaDestinationBlend = Blend.Zero,
+                ColorDestinationBlend = Blend.Zero,
+                AlphaSourceBlend = Blend.SourceAlpha,
+                ColorSourceBlend = Blend.SourceAlpha,
+                ColorWriteChannels = ColorWriteChannels.Red | ColorWriteChannels.Green | ColorWriteChannels.Blue,
+            };
+
+            // Blend to copy the alpha (don't touch the colors)
+            BlendState blendAlpha = new BlendState()
+            {
+                AlphaDestinationBlend = Blend.Zero,
+                ColorDestinationBlend = Blend.Zero,
+                AlphaSourceBlend = Blend.One,
+                ColorSourceBlend = Blend.One,
+                ColorWriteChannels = ColorWriteChannels.Alpha,
+            };
+
+            // Draw the premultiplied colors, then copy the alpha channel
+            device.SetRenderTarget(scratch);
+            // Both destination factors are zero, so the clear color never reaches the result. Each
+            // pass writes only its own channels.
+            device.Clear(Color.Black);
+
+            using (SpriteBatch spriteBatch = new SpriteBatch(device))
+                                    {
+                                        spriteBatch.Begin(SpriteSortMode.Immediate, blendColor);
+                                        spriteBatch.Draw(@file, @file.Bounds, Color.White);
+                                        spriteBatch.End();
+                                        spriteBatch.Begin(SpriteSortMode.Immediate, blendAlpha);
+                                        spriteBatch.Draw(@file, @file.Bounds, Color.White);
+                                        spriteBatch.End();
+                                    }
+
+            // Done! Unset our RenderTarget so we can work with it
+            device.SetRenderTarget(null);
+
+            // The target was unset above so it can be drawn as a texture. A RenderTarget2D is a
+            // Texture2D.
+            return scratch;
+        }
+
+        private static Texture2D LoadTextureStream(string assetName)
+        {
+            GraphicsDevice device = XnaGame.Instance.GraphicsDevice;
+
+            Texture2D @file = null;
+            using (Stream fileStream = TitleContainer.OpenStream("Content\\" + assetName + ".png"))
+            {
+                @file = Texture2D.FromStream(device, fileStream);
+            }
+            return InitializeTextureLoadedFromStream(@file);
+        }
+
+    }
+}
