@@ -5,15 +5,7 @@ using Noodles.FengShui;
 using Noodles.Rendering;
 using Noodles.Audio;
 using Noodles.Input;
-using Noodles.Serialization;
-using Noodles.Devices;
-using Noodles.Utilities;
 using Noodles.Game;
-using Noodles.Gestures;
-using Noodles.Physics;
-using Noodles.Physics.BEPU;
-using Noodles.Localization;
-using Noodles.Resources;
 using ShuffleBowling.Menu;
 
 namespace ShuffleBowling

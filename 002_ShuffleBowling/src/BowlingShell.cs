@@ -10,12 +10,8 @@ using Noodles.Collections;
 using Noodles.FengShui;
 using Noodles.Audio;
 using Noodles.N3D;
-using Noodles.Particle;
-using Noodles.Webservice;
 using Noodles.Game;
 using Noodles.IO;
-using Noodles.Resource;
-using Noodles.Storage;
 using Microsoft.Advertising.Mobile.Xna;
 using System.Windows;
 using System.Globalization;
@@ -23,7 +19,6 @@ using System.Xml.Serialization;
 using System.Threading;
 using System.Xml.Linq;
 using ShuffleBowling.Game;
-using ShuffleBowling.Game.Participants;
 
 namespace ShuffleBowling
 {

@@ -8,7 +8,6 @@ using ShuffleBowling.Game;
 using Noodles;
 using Noodles.IO;
 using Noodles.FengShui;
-using Noodles.Content;
 using ShuffleBowling.Menu;
 
 namespace ShuffleBowling

@@ -14,6 +14,12 @@ namespace Noodles.FengShui {
         public const int STATE_IDLE = 1;
         public const int STATE_TRANSITION_OUT = 2;
 
+        // Bits of MenuItem.anchor (the "anchor" value of the menu data).
+        public const int ANCHOR_TOP = 1;
+        public const int ANCHOR_LEFT = 2;
+        public const int ANCHOR_BOTTOM = 4;
+        public const int ANCHOR_RIGHT = 8;
+
         /// <summary>
         /// Total finger travel at or above this, on either axis, marks a touch as a drag. A drag or
         /// fast flick over an item with a scrolling parent does not activate it.
@@ -392,7 +398,7 @@ namespace Noodles.FengShui {
                 float menuX = item.parent.getWidth() / 2;
                 float menuY = item.parent.getHeight() / 2;
                 float menuRotation = item.parent.rotation + item.parent.rotation_dx;
-                float menuRotationRadians = (float) (menuRotation * 2 * MathHelper.Pi / 360.0f);
+                float menuRotationRadians = (float) (menuRotation * 2 * Math.PI / 360.0f);
                 float x = item.x - menuX;
                 float y = item.y - menuY;
                 double theta = Math.Atan2(y, x);

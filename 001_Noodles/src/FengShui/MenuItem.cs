@@ -1144,6 +1144,16 @@ namespace Noodles.FengShui
             StartTransitionIn(delay);
         }
 
+        public void Show()
+        {
+            Show(0);
+        }
+
+        public void Hide()
+        {
+            Hide(0);
+        }
+
         /*
         * Sets this menu item to be hidden. This does not remove the menu item from
         * existance, but rather renders the menu item invisible once

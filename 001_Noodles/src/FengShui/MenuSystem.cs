@@ -12,15 +12,11 @@ using Microsoft.Xna.Framework.Content;
 
 using Noodles;
 
-using Noodles.Utilities;
 
 using Noodles.IO;
-using Noodles.Debug;
 using Noodles.Game;
 
-using StopWatch = Noodles.Utilities.StopWatch;
 using Noodles.Rendering;
-using Noodles.Application;
 using Noodles.Input;
 
 //--------------------------       MenuSystem     --------------------------
@@ -157,7 +153,7 @@ namespace Noodles.FengShui
             MenuItem childItem;
             foreach (MenuItemData itemData in data.Children)
             {
-                childItem = menu.CreateMenuItem(data.GetValueAsString("name"));
+                childItem = menu.CreateMenuItem(itemData.GetValueAsString("name"));
                 InitializeMenuItem(menu, childItem, itemData);
                 childItem.parent = item;
                 item.children.Add(childItem);

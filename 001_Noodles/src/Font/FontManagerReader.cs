@@ -1,3 +1,8 @@
+// Layout of the "noodles" xnb this reader reads (after the XNB header, reader list
+// ["Noodles.Font.FontManagerReader, Noodles"] and the primary object's 7-bit reader index 1):
+// Int32 count (little-endian), then count strings (7-bit length + UTF-8), each one font file as
+// FontManager describes: "Fonts/Segoe WP_12" (SpriteFont asset, name "Segoe WP", size 12) or
+// "Assets/menu_font.pck" (bitmap font).
 using Microsoft.Xna.Framework.Content;
 
 namespace Noodles.Font

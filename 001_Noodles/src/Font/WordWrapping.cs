@@ -178,10 +178,11 @@ namespace Noodles.Font
         public static Vector2 CalculateStringSize(FontObject font, string text, int startIndex, int length)
         {
             int i = startIndex;
+            int lineStart = startIndex;
             float cw = 0.0f;
             float w = 0.0f;
             float h = font.GetHeight();
-            for (; i < length; i++)
+            for (; i < startIndex + length; i++)
             {
                 if (IsNewLine(text[i]))
                 {
@@ -190,11 +191,17 @@ namespace Noodles.Font
                     {
                         w = cw;
                     }
+                    lineStart = i + 1;
+                    cw = 0.0f;
                 }
                 else
                 {
-                    cw = font.GetStringWidth(text, i, text.Length - i);
+                    cw = font.GetStringWidth(text, lineStart, i - lineStart + 1);
                 }
+            }
+            if (w < cw)
+            {
+                w = cw;
             }
             // No newline was seen, so the width is that of the whole range.
             if (w == 0.0f)

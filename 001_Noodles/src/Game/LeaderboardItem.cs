@@ -1,6 +1,5 @@
 using Microsoft.Xna.Framework.GamerServices;
 using Noodles.IO;
-using Noodles.Application;
 using System.Collections.Generic;
 
 
@@ -40,11 +39,11 @@ namespace Noodles.Game
         {
             Rating = entry.Rating;
             Gamertag = entry.Gamer.Gamertag;
-            Score = entry.Columns.GetValueInt32("BestScore");
+            Score = entry.Columns.GetValueInt32("Score");
 
             // A buffer of BlobSize bytes is filled from the blob column, however much the stored
             // values need.
-            var reader = new System.IO.BinaryReader(entry.Columns.GetValueStream("BestScoreBlob"));
+            var reader = new System.IO.BinaryReader(entry.Columns.GetValueStream("ScoreBlob"));
             byte[] array = new byte[BlobSize];
             reader.Read(array, 0, array.Length);
             var stream = new Noodles.IO.MemoryStream(array);

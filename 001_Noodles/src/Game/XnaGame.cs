@@ -158,7 +158,7 @@ namespace Noodles.Game
             Shell.InitializeInternals();
             Shell.Initialize();
 
-            if (PhoneApplicationService.Current.StartupMode == StartupMode.Activate)
+            if (PhoneApplicationService.Current.StartupMode == StartupMode.Launch)
             {
                 WasTombstoned = false;
                 Shell.AppStateChanged(ApplicationState.ApplicationLaunching);
@@ -655,7 +655,7 @@ namespace Noodles.Game
             Shell.AppStateChanged(ApplicationState.ApplicationBeingHidden);
         }
 
-        protected override void OnExiting(object sender, EventArgs args)
+        protected override void OnExiting(object sender, ExitingEventArgs args)
         {
             base.OnExiting(sender, args);
 

@@ -24,9 +24,19 @@ namespace Noodles.IO
             m_writer.Dispose();
         }
 
+        /// <summary>
+        /// Seven bits a byte, lowest first; a set top bit means another byte follows. 300 is
+        /// written as AC 02.
+        /// </summary>
         public virtual void Write7BitEncoded(int value)
         {
-
+            uint v = (uint)value;
+            while (v >= 0x80)
+            {
+                WriteByte((int)(v | 0x80));
+                v >>= 7;
+            }
+            WriteByte((int)v);
         }
 
         public virtual void WriteBool(bool value)

@@ -107,10 +107,12 @@ namespace Noodles.IO
         #region Static methods to manipulate FileStream object
         /// <summary>
         /// Asset names are relative to the Content folder and are opened through TitleContainer, so
-        /// they resolve to files packaged with the title.
+        /// they resolve to files packaged with the title. A missing file gives null.
         /// </summary>
         public static NoodlesIO.Stream OpenResource(string assetName)
         {
+            if (!File.Exists(Path.Combine(System.AppContext.BaseDirectory, "Content", assetName)))
+                return null;
             System.IO.Stream m_baseStream = TitleContainer.OpenStream("Content\\" + assetName);
             NoodlesIO.Stream stream = new FileStream(m_baseStream);
             return stream;

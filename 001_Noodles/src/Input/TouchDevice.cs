@@ -47,6 +47,7 @@ namespace Noodles.Input {
                 Microsoft.Xna.Framework.Input.Touch.TouchLocation foundTouch;
                 if (!touches.FindById(currentTouch.Id, out foundTouch)) {
                     m_currState.Remove(currentTouch.Id);
+                    i--;
                 }
             }
             for (int i = 0; i < touches.Count; i++) {

@@ -73,7 +73,7 @@ namespace Noodles.N3D {
         pMesh[i].vertexBuffer = new VertexBuffer(graphicsDevice, typeof(N3DVertex), pMesh[i].nNumVertex, BufferUsage.WriteOnly);
         pMesh[i].vertexBuffer.SetData<N3DVertex>(pMesh[i].pInterleaved);
 
-        pMesh[i].indexBuffer = new IndexBuffer(graphicsDevice, typeof(UInt16), pMesh[i].nNumFaces * 3, BufferUsage.WriteOnly);
+        pMesh[i].indexBuffer = new IndexBuffer(graphicsDevice, IndexElementSize.SixteenBits, pMesh[i].nNumFaces * 3, BufferUsage.WriteOnly);
         pMesh[i].indexBuffer.SetData<UInt16>(pMesh[i].sFaces.pUShort);
       }
 
@@ -432,7 +432,7 @@ namespace Noodles.N3D {
       SetFrame(0.0f);
       for (int i = 0; i < nNumNode; ++i) {
         GetWorldMatrixNoCache(ref pWmZeroCache[i], i);
-        pWmCache = pWmZeroCache;
+        pWmCache[i] = pWmZeroCache[i];
         pfCache[i] = 0.0f;
       }
     }

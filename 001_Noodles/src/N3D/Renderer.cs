@@ -540,7 +540,7 @@ namespace Noodles.N3D
 					{
 						pass.Apply();
 
-						device.SetVertexBuffers(pMesh.vertexBuffer);
+						device.SetVertexBuffer(pMesh.vertexBuffer);
 						device.Indices = pMesh.indexBuffer;
 						device.DrawIndexedPrimitives(PrimitiveType.TriangleList, 0, 0, pMesh.nNumVertex, 0, pMesh.nNumFaces);
 					}
@@ -561,6 +561,11 @@ namespace Noodles.N3D
 		public static void DrawNodeBoundingBox(N3DModel pModel, N3DModel pAnimModel, int iNode, Matrix objectTransform)
 		{
 
+		}
+
+		public static void DrawLine(Vector3 vec1, Vector3 vec2, Color theColor)
+		{
+			DrawLine(vec1, vec2, theColor, 1);
 		}
 
 		/// <summary>

@@ -1,12 +1,12 @@
 using System.IO;
 using System.Windows;
-using System.Windows.Controls;
-using System.Windows.Ink;
-using System.Windows.Media.Animation;
-using System.Windows.Resources;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Media;
+// Inside Noodles.Rendering the plain names are the engine's own Texture2D and Color; this file
+// works on XNA's.
+using XnaTexture2D = Microsoft.Xna.Framework.Graphics.Texture2D;
+using XnaColor = Microsoft.Xna.Framework.Color;
 
 using Noodles.Game;
 
@@ -18,11 +18,11 @@ namespace Noodles.Rendering
     /// </summary>
     public class Image
     {
-        internal Texture2D Texture { get; private set; }
+        internal XnaTexture2D Texture { get; private set; }
         internal Rectangle m_bounds;
         private float m_scale = 1.0f;
 
-        internal Image(Texture2D src, float scale)
+        internal Image(XnaTexture2D src, float scale)
         {
             Texture = src;
             m_scale = scale;
@@ -67,7 +67,7 @@ namespace Noodles.Rendering
         static public Image GetImage(string filename, float imageScale)
         {
             // Pipeline textures are used as loaded. Only the stream paths premultiply here.
-            Texture2D texture = XnaGame.Instance.Content.Load<Texture2D>(filename);
+            XnaTexture2D texture = XnaGame.Instance.Content.Load<XnaTexture2D>(filename);
             Image img = new Image(texture, imageScale);
             return img;
         }
@@ -75,7 +75,7 @@ namespace Noodles.Rendering
         static public Image GetImage(IO.Stream stream, float imageScale)
         {
             GraphicsDevice device = XnaGame.Instance.GraphicsDevice;
-            Texture2D @file = Texture2D.FromStream(device, stream.BaseStream());
+            XnaTexture2D @file = XnaTexture2D.FromStream(device, stream.BaseStream());
             // Rewinds so the caller can read the stream again.
             stream.Seek(0, IO.SeekOrigin.Begin);
 
@@ -86,7 +86,7 @@ namespace Noodles.Rendering
         /// Returns a render target copy whose RGB is multiplied by alpha, with alpha kept. A pixel
         /// (200, 100, 0, 128) becomes about (100, 50, 0, 128).
         /// </summary>
-        static Texture2D InitializeTextureLoadedFromStream(Texture2D @file)
+        static XnaTexture2D InitializeTextureLoadedFromStream(XnaTexture2D @file)
         {
             GraphicsDevice device = Noodles.Game.XnaGame.Instance.GraphicsDevice;
 
@@ -117,15 +117,15 @@ namespace Noodles.Rendering
             device.SetRenderTarget(scratch);
             // Both destination factors are zero, so the clear color never reaches the result. Each
             // pass writes only its own channels.
-            device.Clear(Color.Black);
+            device.Clear(XnaColor.Black);
 
             using (SpriteBatch spriteBatch = new SpriteBatch(device))
                                     {
                                         spriteBatch.Begin(SpriteSortMode.Immediate, blendColor);
-                                        spriteBatch.Draw(@file, @file.Bounds, Color.White);
+                                        spriteBatch.Draw(@file, @file.Bounds, XnaColor.White);
                                         spriteBatch.End();
                                         spriteBatch.Begin(SpriteSortMode.Immediate, blendAlpha);
-                                        spriteBatch.Draw(@file, @file.Bounds, Color.White);
+                                        spriteBatch.Draw(@file, @file.Bounds, XnaColor.White);
                                         spriteBatch.End();
                                     }
 
@@ -137,14 +137,14 @@ namespace Noodles.Rendering
             return scratch;
         }
 
-        private static Texture2D LoadTextureStream(string assetName)
+        private static XnaTexture2D LoadTextureStream(string assetName)
         {
             GraphicsDevice device = XnaGame.Instance.GraphicsDevice;
 
-            Texture2D @file = null;
+            XnaTexture2D @file = null;
             using (Stream fileStream = TitleContainer.OpenStream("Content\\" + assetName + ".png"))
             {
-                @file = Texture2D.FromStream(device, fileStream);
+                @file = XnaTexture2D.FromStream(device, fileStream);
             }
             return InitializeTextureLoadedFromStream(@file);
         }

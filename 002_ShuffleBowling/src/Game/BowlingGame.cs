@@ -1,6 +1,5 @@
 using System.Xml.Serialization;
 using Noodles;
-using Noodles.Physics;
 using Noodles.Collections;
 using Noodles.IO;
 

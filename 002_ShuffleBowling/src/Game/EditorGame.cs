@@ -10,16 +10,11 @@ namespace ShuffleBowling.Game {
 	using Noodles.N3D;
 	using Noodles.Game;
 
-	using Noodles.Entities;
-	using Noodles.Entities.Components;
 
 	using BEPUphysics;
 	using BEPUphysics.Entities;
-	using BEPUphysics.Constraints;
 	using BEPUphysics.MathExtensions;
-	using BEPUphysics.Constraints.TwoEntity.Joints;
 
-	using ShuffleBowling.Game.Events;
 	using ShuffleBowling.Game.Props;
 
 	/// <summary>
@@ -126,7 +121,7 @@ namespace ShuffleBowling.Game {
 
 			float y = TableSurfaceY+0.01f;
 			if ( IsEditing ) {
-				Noodles.Color red = new Noodles.Color(1,0,0);
+				Noodles.Color red = new Noodles.Color(1f,0f,0f);
 				var v1 = new Vector3(outOfBounds.X, y, outOfBounds.Y);
 				// Only the near edge of the out-of-bounds strip is drawn.
 				var v2 = new Vector3(outOfBounds.X+outOfBounds.Width, y, outOfBounds.Y);

@@ -3,7 +3,6 @@ using System.Text;
 using Noodles;
 using Noodles.Game;
 using Noodles.Input;
-using Noodles.Devices;
 using Noodles.IO;
 using Noodles.Collections;
 using ShuffleBowling.Game.Props;
@@ -424,19 +423,19 @@ namespace ShuffleBowling.Game
                 return -1;
             }
             // check the zone fixtures to see where though puck landed
-            if (puck.Position.Z < this.BowlingShell.TableSurface.GetNodeMatrix("point4").M43)
+            if (puck.Position.Z < BowlingShell.TableSurface.GetNodeMatrix("point4").M43)
             {
                 return 4;
             }
-            else if(puck.Position.Z < this.BowlingShell.TableSurface.GetNodeMatrix("point3").M43)
+            else if(puck.Position.Z < BowlingShell.TableSurface.GetNodeMatrix("point3").M43)
             {
                 return 3;
             }
-            else if(puck.Position.Z < this.BowlingShell.TableSurface.GetNodeMatrix("point2").M43)
+            else if(puck.Position.Z < BowlingShell.TableSurface.GetNodeMatrix("point2").M43)
             {
                 return 2;
             }
-            else if (puck.Position.Z < this.BowlingShell.TableSurface.GetNodeMatrix("point1").M43)
+            else if (puck.Position.Z < BowlingShell.TableSurface.GetNodeMatrix("point1").M43)
             {
                 return 1;
             }

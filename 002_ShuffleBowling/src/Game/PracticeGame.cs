@@ -1,15 +1,10 @@
 using System;
 using BEPUphysics.CollisionRuleManagement;
 using Noodles;
-using Noodles.Android;
 using Noodles.Collections;
-using Noodles.Content;
 using Noodles.Game;
-using Noodles.Physics;
-using Noodles.Render;
 using ShuffleBowling.Game.Props;
 using Noodles.IO;
-using Noodles.Recording;
 
 
 namespace ShuffleBowling.Game

@@ -10,17 +10,12 @@ namespace ShuffleBowling.Game {
 	using Noodles.N3D;
 	using Noodles.Game;
 
-	using Noodles.Entities;
-	using Noodles.Entities.Components;
 
 	using BEPUphysics;
 	using BEPUphysics.Collidables;
 	using BEPUphysics.Entities;
-	using BEPUphysics.Constraints;
 	using BEPUphysics.MathExtensions;
-	using BEPUphysics.Constraints.TwoEntity.Joints;
 
-	using ShuffleBowling.Game.Events;
 	using ShuffleBowling.Game.Props;
 
 
@@ -244,7 +239,7 @@ namespace ShuffleBowling.Game {
 
 		protected override void OnCoinCollected ( Coin coin ) {
 			Score += COIN_SCORE_VALUE;
-			BowlingShell.PlaySound( "coin_pickup" );
+			BowlingShell.PlaySound( "coin_pickup", 1.0f );
 		}
 
 

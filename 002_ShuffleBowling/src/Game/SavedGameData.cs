@@ -4,7 +4,6 @@ using System.Xml.Serialization;
 
 using Noodles;
 using Noodles.Collections;
-using Noodles.Serialization;
 using Noodles.N3D;
 using ShuffleBowling.Game.Props;
 

@@ -2,7 +2,6 @@ using System;
 using Noodles;
 using System.Collections.Generic;
 using System.Xml.Serialization;
-using Noodles.Serialization;
 using Noodles.IO;
 using Noodles.Rendering;
 

@@ -1,14 +1,10 @@
 using System;
 using System.Linq;
 using System.Windows;
-using System.Windows.Controls;
-using System.Windows.Ink;
 using System.Windows.Media;
-using System.Windows.Media.Animation;
 using Noodles;
 using Noodles.FengShui;
 using Noodles.Game;
-using Noodles.Physics;
 using Noodles.N3D;
 using Color = Noodles.Color;
 

@@ -1,14 +1,10 @@
 using System;
 using System.Collections.Generic;
 using Microsoft.Xna.Framework.Input;
-using Noodles.Android;
 using Noodles.Audio;
-using Noodles.Content;
 using Noodles.Collections;
 using Noodles;
 using Noodles.FengShui;
-using Noodles.Render;
-using Noodles.Utilities;
 
 
 namespace ShuffleBowling.Menu
@@ -93,7 +89,7 @@ namespace ShuffleBowling.Menu
 		public bool IsAccentColor;
 		
 		private Color m_baseColor;
-		private Dictionary< int, string > ints = new Dictionary< int,string >();
+		private Noodles.Collections.Dictionary< int, string > ints = new Noodles.Collections.Dictionary< int,string >();
 	}
 
 }

@@ -3,12 +3,9 @@ using Noodles;
 using Noodles.FengShui;
 using Noodles.Game;
 using Noodles.Input;
-using Noodles.Media;
 using Noodles.N3D;
 using Noodles.IO;
-using Noodles.Xna;
 using System.IO;
-using Noodles.Utilities;
 
 namespace ShuffleBowling.Menu
 {

@@ -1,15 +1,10 @@
 using Microsoft.Xna.Framework.Input;
 using Noodles;
 using Noodles.Game;
-using Noodles.Android;
 using Noodles.Audio;
 using Noodles.Collections;
-using Noodles.Content;
 using Noodles.FengShui;
 using Noodles.IO;
-using Noodles.Physics;
-using Noodles.Render;
-using Noodles.Utilities;
 using ShuffleBowling.Game;
 using ShuffleBowling.Game.Props;
 

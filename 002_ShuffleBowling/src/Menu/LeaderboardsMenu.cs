@@ -5,7 +5,6 @@ using Noodles;
 using Noodles.FengShui;
 using Noodles.Game;
 using Noodles.Input;
-using Noodles.Sound;
 using Noodles.Collections;
 
 namespace ShuffleBowling.Menu

@@ -2,11 +2,8 @@ using System;
 using Microsoft.Xna.Framework.Input;
 using Noodles;
 using Noodles.Game;
-using Noodles.Android;
 using Noodles.FengShui;
 using Noodles.IO;
-using Noodles.Render;
-using Noodles.Utilities;
 
 
 namespace ShuffleBowling.Menu

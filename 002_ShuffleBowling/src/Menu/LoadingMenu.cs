@@ -7,10 +7,7 @@ using Noodles.Collections;
 using Noodles.FengShui;
 using Noodles.IO;
 using Noodles.Input;
-using Noodles.Physics;
 using Noodles.Rendering;
-using Noodles.Sound;
-using Noodles.Animation;
 
 using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Audio;

@@ -11,15 +11,10 @@ using Noodles.Collections;
 using Noodles.FengShui;
 using Noodles.Audio;
 using Noodles.N3D;
-using Noodles.Particle;
-using Noodles.Webservice;
 using Noodles.Game;
 using Noodles.IO;
-using Noodles.Resource;
-using Noodles.Storage;
 
 using ShuffleBowling.Game;
-using ShuffleBowling.Game.Participants;
 
 namespace ShuffleBowling.Menu
 {

@@ -6,9 +6,6 @@ using Noodles.FengShui;
 using Noodles.Game;
 using Noodles.Input;
 using Noodles.IO;
-using Noodles.Media;
-using Noodles.Scenegraph;
-using Noodles.Utilities;
 
 #endregion Using Statements
 

@@ -2,7 +2,6 @@ using System.Linq;
 using System.Text;
 
 using Noodles;
-using Noodles.Content;
 using Noodles.Game;
 using Noodles.FengShui;
 using Noodles.Rendering;

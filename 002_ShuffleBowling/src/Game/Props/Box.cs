@@ -3,7 +3,6 @@ using BEPUphysics.Entities.Prefabs;
 
 using Noodles;
 using Noodles.N3D;
-using Noodles.Serialization;
 
 namespace ShuffleBowling.Game.Props
 {

@@ -1,6 +1,5 @@
 using Noodles;
 using Noodles.N3D;
-using Noodles.N3D.Xna;
 using Noodles.Game;
 using BEPUphysics;
 using BEPUphysics.Entities;
@@ -140,7 +139,7 @@ namespace ShuffleBowling.Game.Props
                 case ModelTypeEnum.Mesh:
                     break;
                 case ModelTypeEnum.Box:
-                    Body = new Box(new Microsoft.Xna.Framework.Vector3(0, 0, 0), Width, Height, Length);
+                    Body = new BEPUphysics.Entities.Prefabs.Box(new Microsoft.Xna.Framework.Vector3(0, 0, 0), Width, Height, Length);
                     Body.Material = new Material();
                     // Moves the collision box up by half its height, so the box rests on the
                     // origin instead of centring on it.

@@ -1,10 +1,6 @@
 using BEPUphysics;
 using BEPUphysics.CollisionRuleManagement;
 using BEPUphysics.CollisionTests;
-using BEPUphysics.CollisionTests.CollisionAlgorithms;
-using BEPUphysics.CollisionTests.Manifolds;
-using BEPUphysics.Constraints;
-using BEPUphysics.DataStructures;
 using BEPUphysics.Entities;
 using BEPUphysics.Entities.Prefabs;
 using BEPUphysics.Materials;
@@ -13,11 +9,8 @@ using BEPUphysics.NarrowPhaseSystems.Pairs;
 using BEPUphysics.PositionUpdating;
 using Noodles;
 using Noodles.Audio;
-using Noodles.Graphics;
 using Noodles.N3D;
-using Noodles.Physics;
 using System;
-using BEPUCollada.Entities;
 using Math = Noodles.Math;
 
 namespace ShuffleBowling.Game.Props

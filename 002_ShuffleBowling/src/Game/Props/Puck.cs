@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 using BEPUphysics;
-using BEPUphysics.ResourceManagement;
 using Noodles.N3D;
 using Noodles;
 using Noodles.Game;

@@ -54,7 +54,7 @@ namespace ShuffleBowling.Game.Props
             float height = bb.Max.Y - bb.Min.Y;
             float length = bb.Max.Z - bb.Min.Z;
 
-            Body = new Box(Microsoft.Xna.Framework.Vector3.Zero, width, height, length);
+            Body = new BEPUphysics.Entities.Prefabs.Box(Microsoft.Xna.Framework.Vector3.Zero, width, height, length);
             Body.IsAffectedByGravity = false;
             Body.CollisionInformation.Events.DetectingInitialCollision += Events_DetectingInitialCollision;
 

@@ -12,7 +12,6 @@ using BEPUphysics.NarrowPhaseSystems;
 using BEPUphysics.NarrowPhaseSystems.Pairs;
 using BEPUphysics.CollisionShapes;
 using BEPUphysics.CollisionShapes.ConvexShapes;
-using BEPUphysics.Constraints;
 using BEPUphysics.CollisionRuleManagement;
 using BEPUphysics.BroadPhaseSystems;
 using Microsoft.Xna.Framework.Input;
@@ -20,15 +19,8 @@ using Microsoft.Xna.Framework.Graphics;
 using Noodles;
 using Noodles.Collections;
 using Noodles.Game;
-using Noodles.Asset;
-using Noodles.Content;
-using Noodles.Animation;
-using Noodles.Render;
 using Noodles.N3D;
 using Noodles.Input;
-using Noodles.Android;
-using Noodles.Physics;
-using Noodles.Physics.BEPU;
 
 
 namespace ShuffleBowling.Game.Props
@@ -70,7 +62,7 @@ namespace ShuffleBowling.Game.Props
 			float d = box.Max.Z - box.Min.Z;
 
 			// Trigger
-			Box = new Box( Microsoft.Xna.Framework.Vector3.Zero, w, h, d );
+			Box = new BEPUphysics.Entities.Prefabs.Box( Microsoft.Xna.Framework.Vector3.Zero, w, h, d );
 			// NoSolver reports contacts without pushing pucks, so the box acts only as a trigger.
 			Box.CollisionInformation.CollisionRules.Personal = CollisionRule.NoSolver;
 			Box.CollisionInformation.Events.CollisionEnded += new CollisionEndedEventHandler<EntityCollidable>(Events_CollisionEnded);

@@ -1,0 +1,9 @@
+namespace Noodles.Font
+{
+    public enum JustificationType
+    {
+        Left,
+        Center,
+        Right
+    }
+}

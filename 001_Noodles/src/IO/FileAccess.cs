@@ -1,0 +1,9 @@
+namespace Noodles.IO
+{
+    public enum FileAccess
+    {
+        Read,
+        Write,
+        ReadWrite
+    }
+}

@@ -1,0 +1,12 @@
+namespace Noodles.IO
+{
+    public enum FileMode
+    {
+        Append,
+        Create,
+        CreateNew,
+        Open,
+        OpenOrCreate,
+        Truncate
+    }
+}

@@ -1,0 +1,9 @@
+namespace Noodles
+{
+    public enum Plane3Type
+    {
+        Front,
+        Back,
+        Coplanar
+    }
+}
