@@ -68,6 +68,9 @@ class PhoneHost : GameComponent
 		IsConnected(ref Capabilities(m_panel)) = true;
 		MaximumTouchCount(ref Capabilities(m_panel)) = 1;
 		m_controller = SDL_JoystickOpen(SDL_JoystickAttachVirtual(SDL_JOYSTICK_TYPE_GAMECONTROLLER, 6, SDL_CONTROLLER_BUTTON_MAX, 0));
+
+		// Leaving the window is leaving the app: the phone then suspends it.
+		game.Deactivated += (sender, args) => Microsoft.Phone.Shell.PhoneApplicationService.Current.Deactivate();
 	}
 
 	public override void Update(GameTime gameTime)

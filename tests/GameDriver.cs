@@ -13,18 +13,8 @@ using Xunit;
 using Xunit.Abstractions;
 using Xunit.Sdk;
 
-// One MonoGame game and window per process: the test collections run one after another, so the
-// small games of the "Graphics" tests never live beside the job tests' game.
-[assembly: CollectionBehavior(DisableTestParallelization = true)]
-
 namespace Tests
 {
-    // The job tests share one running game, started once for the collection.
-    [CollectionDefinition("Game")]
-    public class GameCollection : ICollectionFixture<GameDriver>
-    {
-    }
-
     // The job tests of a class run in the order they are written: one use of the program, from its
     // start on.
     public class WrittenOrder : ITestCaseOrderer
@@ -40,16 +30,25 @@ namespace Tests
     /// its own, and steps it a frame at a time. The finger and Back reach the game through
     /// PhoneHost, as the mouse and Escape do; the test's finger is read at the start of each frame,
     /// and the frame is held there until the test lets it run.
+    /// MonoGame has one game and window per process: this is the job tests' class fixture in the
+    /// "Graphics" collection, whose classes run one after another, so the game lives while the job
+    /// tests run and never beside another test's game.
     /// </summary>
     public class GameDriver : IDisposable
     {
         [UnsafeAccessor(UnsafeAccessorKind.Field, Name = "m_menu")]
         static extern ref BowlingMenuSystem MenuSystemOf(BowlingShell shell);
 
-        // MonoGame runs its queued graphics work (Threading.Run, every loop) on the thread it takes
-        // for the UI thread: the first that touched it, here the game's own thread.
+        // MonoGame takes the first thread that touches it for the UI thread, and the loop runs the
+        // queued graphics work there (Threading.Run): while the game runs, that is its own thread.
         static readonly FieldInfo s_uiThread = typeof(Microsoft.Xna.Framework.Game).Assembly
             .GetType("Microsoft.Xna.Framework.Threading").GetField("_mainThreadId", BindingFlags.NonPublic | BindingFlags.Static);
+
+        // The GL contexts of games already disposed wait in a list for the next run loop to delete
+        // them (GraphicsDevice.DisposeContexts). The tests' small games have no run loop, and their
+        // displays closed when they quit SDL: left in the list, the game's loop deletes them and crashes.
+        static readonly FieldInfo s_deadContexts = typeof(Microsoft.Xna.Framework.Graphics.GraphicsDevice)
+            .GetField("_disposeContexts", BindingFlags.NonPublic | BindingFlags.Static);
 
         readonly Thread m_thread;
         readonly SemaphoreSlim m_run = new SemaphoreSlim(0);
@@ -81,6 +80,7 @@ namespace Tests
             PhoneHost.ReadPointer = HoldFrame;
             PhoneHost.ReadBack = () => m_back;
 
+            ((List<IntPtr>)s_deadContexts.GetValue(null)).Clear();
             m_uiThreadBefore = s_uiThread.GetValue(null);
             m_thread = new Thread(() =>
             {
@@ -113,6 +113,9 @@ namespace Tests
                 m_run.Wait();
                 if (m_quit)
                 {
+                    // The shell keeps the running game in a static; the next class's game starts
+                    // without it, as a new process would.
+                    BowlingShell.DestroyGame();
                     XnaGame.Instance.Exit();
                 }
             }
@@ -194,6 +197,12 @@ namespace Tests
         {
             MenuItem item = Item(itemName);
             Assert.True(item != null, "menu " + MenuName + " has no item " + itemName);
+            Tap(item);
+        }
+
+        /// <summary>Taps the centre of a menu item (e.g. one of several clones of the same name).</summary>
+        public void Tap(MenuItem item)
+        {
             Noodles.Vector2 corner = Corner(item);
             Tap((int)corner.X + item.getWidth() / 2, (int)corner.Y + item.getHeight() / 2);
         }

@@ -8,11 +8,11 @@ using Xunit;
 
 namespace Tests
 {
-    // The jobs, each through the program as its start runs it: one game for the collection, driven
-    // by taps and the Back key. Each test starts from the main menu.
-    [Collection("Game")]
+    // The jobs, each through the program as its start runs it: one game for all of them, driven by
+    // taps and the Back key, the tests in the order written. Each starts from the main menu.
+    [Collection("Graphics")]
     [TestCaseOrderer("Tests.WrittenOrder", "Tests")]
-    public class JobTests
+    public class JobTests : IClassFixture<GameDriver>
     {
         readonly GameDriver m_game;
 

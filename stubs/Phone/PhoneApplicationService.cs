@@ -1,7 +1,8 @@
 // Stands in for Microsoft.Phone.Shell (Windows Phone 7): PhoneApplicationService, the app's
 // lifecycle on the phone, with StartupMode, IdleDetectionMode and the Activated/Deactivated event
 // arguments. A desktop program is always started afresh and is never tombstoned, so it reports
-// Launch and raises neither event; the idle setting is only kept.
+// Launch and never raises Activated; the start raises Deactivated when the game's window is left,
+// as the phone does when the player leaves the app. The idle setting is only kept.
 using System;
 
 namespace Microsoft.Phone.Shell
@@ -44,5 +45,13 @@ namespace Microsoft.Phone.Shell
         }
 
         public IdleDetectionMode ApplicationIdleDetectionMode { get; set; }
+
+        public void Deactivate()
+        {
+            if (Deactivated != null)
+            {
+                Deactivated(this, new DeactivatedEventArgs());
+            }
+        }
     }
 }

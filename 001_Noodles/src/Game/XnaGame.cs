@@ -136,7 +136,9 @@ namespace Noodles.Game
             PhoneApplicationService.Current.Activated += new EventHandler<ActivatedEventArgs>(Current_Activated);
             PhoneApplicationService.Current.Deactivated += new EventHandler<DeactivatedEventArgs>(Current_Deactivated);
 
-            m_graphicsDeviceManager.IsFullScreen = true;
+            // A window of the phone's size: on a desktop, fullscreen keeps the window at its first
+            // size instead of the phone's screen.
+            m_graphicsDeviceManager.IsFullScreen = false;
         }
 
         public void SetScreenSize(int width, int height)

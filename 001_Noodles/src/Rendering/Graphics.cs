@@ -25,7 +25,7 @@ namespace Noodles.Rendering
         private Rectangle m_clip;
         private bool m_begun;
 
-        private static readonly RasterizerState m_scissorState = new RasterizerState() { CullMode = CullMode.None, ScissorTestEnable = true };
+        private readonly RasterizerState m_scissorState = new RasterizerState() { CullMode = CullMode.None, ScissorTestEnable = true };
 
         private Graphics()
         {
