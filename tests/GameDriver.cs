@@ -50,6 +50,11 @@ namespace Tests
         static readonly FieldInfo s_deadContexts = typeof(Microsoft.Xna.Framework.Graphics.GraphicsDevice)
             .GetField("_disposeContexts", BindingFlags.NonPublic | BindingFlags.Static);
 
+        // A disposed game shuts OpenAL down but leaves the sound system marked as started, so the
+        // next game in the process would find no OpenAL; marked as not started, it starts it again.
+        static readonly FieldInfo s_soundState = typeof(Microsoft.Xna.Framework.Audio.SoundEffect)
+            .GetField("_systemState", BindingFlags.NonPublic | BindingFlags.Static);
+
         readonly Thread m_thread;
         readonly SemaphoreSlim m_run = new SemaphoreSlim(0);
         readonly SemaphoreSlim m_held = new SemaphoreSlim(0);
@@ -81,6 +86,7 @@ namespace Tests
             PhoneHost.ReadBack = () => m_back;
 
             ((List<IntPtr>)s_deadContexts.GetValue(null)).Clear();
+            s_soundState.SetValue(null, Enum.ToObject(s_soundState.FieldType, 0));
             m_uiThreadBefore = s_uiThread.GetValue(null);
             m_thread = new Thread(() =>
             {

@@ -623,6 +623,9 @@ namespace Noodles.Game
             
             base.Draw(gameTime);
 
+            // The phone discards the back buffer and its depth at every Present; the desktop keeps
+            // them, and the old depth would hide this frame's scene where the last one was nearer.
+            GraphicsDevice.Clear(Microsoft.Xna.Framework.Color.Black);
             Shell.Render(m_updateGameTime);
         }
 
