@@ -18,6 +18,8 @@ public static class Program
 {
 	public static void Main()
 	{
+		// The phone runs an app from its own folder, where files such as TitleSpecificSettings.xml lie.
+		Environment.CurrentDirectory = AppContext.BaseDirectory;
 		using (EntryPoint game = new EntryPoint())
 		{
 			game.Components.Add(new PhoneHost(game));

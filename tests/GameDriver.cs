@@ -87,6 +87,11 @@ namespace Tests
 
             ((List<IntPtr>)s_deadContexts.GetValue(null)).Clear();
             s_soundState.SetValue(null, Enum.ToObject(s_soundState.FieldType, 0));
+            // The actors of an earlier game in the process (its room) are drawn with its disposed device.
+            foreach (string list in new[] { "ActorList", "ActorDrawList" })
+            {
+                ((System.Collections.IList)typeof(Noodles.N3D.N3DActor).GetField(list, BindingFlags.NonPublic | BindingFlags.Static).GetValue(null)).Clear();
+            }
             m_uiThreadBefore = s_uiThread.GetValue(null);
             m_thread = new Thread(() =>
             {
