@@ -2,10 +2,8 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Xml.Linq;
-using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using Noodles.FengShui;
-using Noodles.Font;
 using Noodles.N3D;
 using ShuffleBowling.Game;
 using Xunit;
@@ -17,35 +15,14 @@ namespace Tests
     [Collection("Graphics")]
     public class ContentTests
     {
-        static readonly object s_lock = new object();
-        static string s_source;
-
-        // Generates the game's content next to the tests (Content/, the XNA content root) once.
-        static string Source()
-        {
-            lock (s_lock)
-            {
-                if (s_source == null)
-                {
-                    DirectoryInfo dir = new DirectoryInfo(AppContext.BaseDirectory);
-                    while (!Directory.Exists(Path.Combine(dir.FullName, "002_ShuffleBowling", "Content")))
-                    {
-                        dir = dir.Parent;
-                    }
-                    s_source = Path.Combine(dir.FullName, "002_ShuffleBowling", "Content");
-                    ContentGen.Program.Generate(s_source, Path.Combine(AppContext.BaseDirectory, "Content"));
-                }
-                return s_source;
-            }
-        }
-
         [Fact]
         public void MenusLoadWithTheItemsAndFramesTheirCodeUses()
         {
-            Source();
-            using (ContentGame game = new ContentGame())
+            TestHost.GenerateContent();
+            using (TestHost game = new TestHost())
             {
-                MenuSystem menus = game.Menus;
+                game.LoadFonts();
+                MenuSystem menus = new PlainMenuSystem();
 
                 Menu main = menus.Load("mainmenu");
                 Assert.Equal(5, main.Items["continue_icon"].pack.GetFramesWide());
@@ -89,10 +66,36 @@ namespace Tests
         }
 
         [Fact]
+        public void FontsDrawEachLetterDigitAndSignAsAGlyphOfItsOwn()
+        {
+            TestHost.GenerateContent();
+            using (TestHost game = new TestHost())
+            {
+                foreach (string name in new[] { "Segoe WP_12", "font_small_14", "font_medium_18", "font_large_28" })
+                {
+                    SpriteFont font = game.Content.Load<SpriteFont>("Fonts/" + name);
+                    Microsoft.Xna.Framework.Color[] texels = new Microsoft.Xna.Framework.Color[font.Texture.Width * font.Texture.Height];
+                    font.Texture.GetData(texels);
+                    System.Collections.Generic.Dictionary<string, char> drawn = new System.Collections.Generic.Dictionary<string, char>();
+                    foreach (char c in "0123456789$-.:%ABCDEFGHIJKLMNOPQRSTUVWXYZabcdefghijkmnopqrstuvwxyz")
+                    {
+                        SpriteFont.Glyph glyph = font.GetGlyphs()[c];
+                        Microsoft.Xna.Framework.Rectangle r = glyph.BoundsInTexture;
+                        string bitmap = glyph.Cropping.Y + "," + r.Width + ":" + string.Concat(Enumerable.Range(0, r.Width * r.Height)
+                            .Select(i => texels[(r.Y + i / r.Width) * font.Texture.Width + r.X + i % r.Width].A > 0 ? '#' : '.'));
+                        char other;
+                        Assert.False(drawn.TryGetValue(bitmap, out other), name + ": '" + c + "' is drawn as '" + other + "'");
+                        drawn[bitmap] = c;
+                    }
+                }
+            }
+        }
+
+        [Fact]
         public void StringsHoldEveryKeyTheMenusAndTheShopName()
         {
-            string source = Source();
-            using (ContentGame game = new ContentGame())
+            string source = TestHost.GenerateContent();
+            using (TestHost game = new TestHost())
             {
                 System.Collections.Generic.Dictionary<string, string> text =
                     Noodles.ContentManager.LoadLocalizedAsset<System.Collections.Generic.Dictionary<string, string>>("Text/Strings");
@@ -116,7 +119,7 @@ namespace Tests
         [Fact]
         public void TableModelHasTheRackTheScoringLinesAndTheSurfaceAtSeven()
         {
-            Source();
+            TestHost.GenerateContent();
             N3DPODModelUnits.SetUnits(0.1f);
             N3DModel table = new N3DModel();
             byte[] pod = File.ReadAllBytes(Path.Combine(AppContext.BaseDirectory, "Content", "Models", "table.pod"));
@@ -141,7 +144,7 @@ namespace Tests
         [Fact]
         public void EveryChallengeLevelLoadsWithAScoringZoneInTheFarHalf()
         {
-            Source();
+            TestHost.GenerateContent();
             for (int page = 1; page <= 3; page++)
             {
                 for (int level = 0; level < 12; level++)
@@ -153,42 +156,6 @@ namespace Tests
                     Assert.Equal(name, config.Name);
                     Assert.Contains(config.Props, p => p.Name.StartsWith("zone") && p.Z < -15);
                 }
-            }
-        }
-
-        // A game for the content root, the fonts and a plain menu system over the generated menus.
-        class ContentGame : Noodles.Game.XnaGame
-        {
-            public MenuSystem Menus;
-
-            public ContentGame()
-            {
-                GraphicsDeviceManager gdm = (GraphicsDeviceManager)Services.GetService(typeof(IGraphicsDeviceManager));
-                gdm.IsFullScreen = false;
-                gdm.PreferredBackBufferWidth = 480;
-                gdm.PreferredBackBufferHeight = 800;
-                RunOneFrame();
-                FontManager.instance = Content.Load<FontManager>("noodles");
-                FontManager.Initialize(Services, Content.RootDirectory);
-                Menus = new PlainMenuSystem();
-            }
-
-            public override Noodles.Game.NoodlesGame CreateShell()
-            {
-                return new Noodles.Game.NoodlesGame("ContentTests");
-            }
-
-            protected override void Initialize()
-            {
-                SpriteBatch = new SpriteBatch(GraphicsDevice);
-            }
-
-            protected override void Update(GameTime gameTime)
-            {
-            }
-
-            protected override void Draw(GameTime gameTime)
-            {
             }
         }
 

@@ -3,7 +3,6 @@ using System.IO;
 using System.Reflection;
 using ContentGen;
 using Microsoft.Xna.Framework;
-using Microsoft.Xna.Framework.Graphics;
 using Noodles.Font;
 using Noodles.IO;
 using Noodles.N3D;
@@ -202,38 +201,16 @@ namespace Tests
 			}
 		}
 
-		static readonly object s_contentLock = new object();
-		static bool s_contentMade;
-
 		// A graphics device, the generated content, fresh storage and settings, and the shell's
 		// shared models, config and toast menu, as the shell's loading leaves them.
-		class Host : Noodles.Game.XnaGame
+		class Host : TestHost
 		{
 			BowlingShell m_shell;
 
 			public Host()
 			{
-				lock (s_contentLock)
-				{
-					if (!s_contentMade)
-					{
-						DirectoryInfo dir = new DirectoryInfo(AppContext.BaseDirectory);
-						while (!Directory.Exists(Path.Combine(dir.FullName, "002_ShuffleBowling", "Content")))
-						{
-							dir = dir.Parent;
-						}
-						ContentGen.Program.Generate(Path.Combine(dir.FullName, "002_ShuffleBowling", "Content"), Path.Combine(AppContext.BaseDirectory, "Content"));
-						s_contentMade = true;
-					}
-				}
-
-				GraphicsDeviceManager gdm = (GraphicsDeviceManager)Services.GetService(typeof(IGraphicsDeviceManager));
-				gdm.IsFullScreen = false;
-				gdm.PreferredBackBufferWidth = 480;
-				gdm.PreferredBackBufferHeight = 800;
-				RunOneFrame();
-				FontManager.instance = Content.Load<FontManager>("noodles");
-				FontManager.Initialize(Services, Content.RootDirectory);
+				GenerateContent();
+				LoadFonts();
 
 				string storage = Path.Combine(Path.GetTempPath(), "GameRulesTests-" + Guid.NewGuid().ToString("N"));
 				Environment.SetEnvironmentVariable("NOODLES_STORAGE", storage);
@@ -267,20 +244,6 @@ namespace Tests
 			{
 				m_shell = new BowlingShell("GameRulesTests");
 				return m_shell;
-			}
-
-			protected override void Initialize()
-			{
-				Renderer.Initialize();
-				SpriteBatch = new SpriteBatch(GraphicsDevice);
-			}
-
-			protected override void Update(GameTime gameTime)
-			{
-			}
-
-			protected override void Draw(GameTime gameTime)
-			{
 			}
 		}
 	}

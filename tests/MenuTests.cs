@@ -31,9 +31,10 @@ namespace Tests
         [Fact]
         public void GeneratedMenuLoadsWithItsItemsAndChildren()
         {
-            using (MenuGame game = new MenuGame())
+            using (TestHost game = new TestHost())
             {
-                Menu menu = game.Menus.Load("menutest");
+                MenuSystem menus = Start();
+                Menu menu = menus.Load("menutest");
 
                 Assert.Equal(480, menu.BaseWidth);
                 Assert.Equal(5, menu.Items.Count);
@@ -58,16 +59,17 @@ namespace Tests
         [Fact]
         public void CurrentMenuDrawsItsItems()
         {
-            using (MenuGame game = new MenuGame())
+            using (TestHost game = new TestHost())
             {
-                game.Menus.set("menutest");
+                MenuSystem menus = Start();
+                menus.set("menutest");
                 Graphics graphics = Graphics.Create(480, 800);
                 GraphicsDevice device = game.GraphicsDevice;
                 device.Clear(Microsoft.Xna.Framework.Color.Black);
 
-                game.Menus.BeginDraw(graphics);
-                game.Menus.Draw(graphics);
-                game.Menus.EndDraw(graphics);
+                menus.BeginDraw(graphics);
+                menus.Draw(graphics);
+                menus.EndDraw(graphics);
 
                 Microsoft.Xna.Framework.Color[] pixels = new Microsoft.Xna.Framework.Color[480 * 800];
                 device.GetBackBufferData(pixels);
@@ -79,9 +81,10 @@ namespace Tests
         [Fact]
         public void TapOnAButtonRunsItsActionsThroughTheMenu()
         {
-            using (MenuGame game = new MenuGame())
+            using (TestHost game = new TestHost())
             {
-                RecordingMenu menu = (RecordingMenu)game.Menus.Load("menutest");
+                MenuSystem menus = Start();
+                RecordingMenu menu = (RecordingMenu)menus.Load("menutest");
                 Noodles.Game.GameTime time = new Noodles.Game.GameTime();
 
                 menu.HandleTouch(time, new TouchLocation { X = 240, Y = 550, State = TouchState.Pressed, Time = 0 });
@@ -97,9 +100,10 @@ namespace Tests
         [Fact]
         public void TransitionsEndInTheStatesTheGameWaitsFor()
         {
-            using (MenuGame game = new MenuGame())
+            using (TestHost game = new TestHost())
             {
-                Menu menu = game.Menus.Load("menutest");
+                MenuSystem menus = Start();
+                Menu menu = menus.Load("menutest");
                 MenuItem logo = menu.Items["logo"];
 
                 // As SplashMenu does: show, wait for Hold, hide, wait until hidden.
@@ -122,9 +126,9 @@ namespace Tests
         [Fact]
         public void SetSwapsMenusOnceTheOldOneHasTransitionedOut()
         {
-            using (MenuGame game = new MenuGame())
+            using (TestHost game = new TestHost())
             {
-                MenuSystem menus = game.Menus;
+                MenuSystem menus = Start();
                 Menu first = menus.Load("menutest");
                 menus.set(first);
                 first.Items["logo"].Show(0);
@@ -142,6 +146,16 @@ namespace Tests
                 Assert.Same(second, menus.currentMenu);
                 Assert.Equal(MenuState.Active, second.state);
             }
+        }
+
+        // The test menu, written by the generator into Content/Menus, and a menu system over it.
+        static MenuSystem Start()
+        {
+            string dir = Path.Combine(AppContext.BaseDirectory, "Content", "Menus");
+            Directory.CreateDirectory(dir);
+            File.WriteAllBytes(Path.Combine(dir, "menutest.xnb"), MenuWriter.Write(Source));
+            InputManager.Initialize(new Noodles.Game.NoodlesGame("MenuTests"));
+            return new RecordingMenuSystem();
         }
 
         static void Step(Menu menu, int ms)
@@ -182,45 +196,6 @@ namespace Tests
             public override Menu CreateMenu(string name)
             {
                 return new RecordingMenu(this);
-            }
-        }
-
-        // A game for XnaGame.Instance.Content and the input devices; the test menu is written by
-        // the generator into Content/Menus.
-        class MenuGame : Noodles.Game.XnaGame
-        {
-            public MenuSystem Menus;
-
-            public MenuGame()
-            {
-                GraphicsDeviceManager gdm = (GraphicsDeviceManager)Services.GetService(typeof(IGraphicsDeviceManager));
-                gdm.IsFullScreen = false;
-                gdm.PreferredBackBufferWidth = 480;
-                gdm.PreferredBackBufferHeight = 800;
-                string dir = Path.Combine(AppContext.BaseDirectory, "Content", "Menus");
-                Directory.CreateDirectory(dir);
-                File.WriteAllBytes(Path.Combine(dir, "menutest.xnb"), MenuWriter.Write(Source));
-                RunOneFrame();
-                InputManager.Initialize(new Noodles.Game.NoodlesGame("MenuTests"));
-                Menus = new RecordingMenuSystem();
-            }
-
-            public override Noodles.Game.NoodlesGame CreateShell()
-            {
-                return new Noodles.Game.NoodlesGame("MenuTests");
-            }
-
-            protected override void Initialize()
-            {
-                SpriteBatch = new SpriteBatch(GraphicsDevice);
-            }
-
-            protected override void Update(GameTime gameTime)
-            {
-            }
-
-            protected override void Draw(GameTime gameTime)
-            {
             }
         }
     }

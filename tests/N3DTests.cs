@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using ContentGen;
-using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using Noodles.N3D;
 using Xunit;
@@ -143,9 +142,8 @@ namespace Tests
             File.WriteAllBytes(Path.Combine(dir, "n3dtest_red.xnb"), RedTextureXnb());
             N3DPODModelUnits.SetUnits(0.1f);
 
-            using (DrawGame game = new DrawGame())
+            using (TestHost game = new TestHost())
             {
-                game.RunOneFrame();
                 N3DModel model = N3DModel.Create("Models/n3dtest");
                 Assert.NotNull(model);
 
@@ -190,36 +188,6 @@ namespace Tests
             byte[] xnb = ms.ToArray();
             BitConverter.GetBytes(xnb.Length).CopyTo(xnb, 6);
             return xnb;
-        }
-
-        // Just enough game for a graphics device: the shell and its services are not started.
-        class DrawGame : Noodles.Game.XnaGame
-        {
-            public DrawGame()
-            {
-                GraphicsDeviceManager gdm = (GraphicsDeviceManager)Services.GetService(typeof(IGraphicsDeviceManager));
-                gdm.IsFullScreen = false;
-                gdm.PreferredBackBufferWidth = 480;
-                gdm.PreferredBackBufferHeight = 800;
-            }
-
-            public override Noodles.Game.NoodlesGame CreateShell()
-            {
-                return new Noodles.Game.NoodlesGame("N3DTests");
-            }
-
-            protected override void Initialize()
-            {
-                Renderer.Initialize();
-            }
-
-            protected override void Update(GameTime gameTime)
-            {
-            }
-
-            protected override void Draw(GameTime gameTime)
-            {
-            }
         }
     }
 }

@@ -59,7 +59,7 @@ namespace Tests
         [Fact]
         public void TouchIsSeenAsBegunThenMovedThenReleased()
         {
-            using (TestGame game = new TestGame())
+            using (TestHost game = new TestHost())
             {
                 InputManager.Initialize(new Noodles.Game.NoodlesGame("RenderingInputTests"));
                 TouchPanelState panel = TouchPanel.GetState(game.Window);
@@ -97,7 +97,7 @@ namespace Tests
         [Fact]
         public void TextWrapsAtSpacesAndMeasuresItsWidestLine()
         {
-            using (TestGame game = new TestGame())
+            using (TestHost game = new TestHost())
             {
                 string dir = Path.Combine(AppContext.BaseDirectory, "Content", "Fonts");
                 Directory.CreateDirectory(dir);
@@ -124,7 +124,7 @@ namespace Tests
         [Fact]
         public void DrawingInsideAClipIsPlacedFromTheClipCornerAndCutToIt()
         {
-            using (TestGame game = new TestGame())
+            using (TestHost game = new TestHost())
             {
                 GraphicsDevice device = game.GraphicsDevice;
                 // Drawn into a render target, read back whatever the window does.
@@ -146,37 +146,6 @@ namespace Tests
                 Assert.Equal(Microsoft.Xna.Framework.Color.Black, pixels[99 * 480 + 120]);
                 Assert.Equal(Microsoft.Xna.Framework.Color.Black, pixels[150 * 480 + 120]);
                 Assert.Equal(Microsoft.Xna.Framework.Color.Black, pixels[120 * 480 + 150]);
-            }
-        }
-
-        // A game for the graphics device, the content root and the touch panel's window.
-        class TestGame : Noodles.Game.XnaGame
-        {
-            public TestGame()
-            {
-                GraphicsDeviceManager gdm = (GraphicsDeviceManager)Services.GetService(typeof(IGraphicsDeviceManager));
-                gdm.IsFullScreen = false;
-                gdm.PreferredBackBufferWidth = 480;
-                gdm.PreferredBackBufferHeight = 800;
-                RunOneFrame();
-            }
-
-            public override Noodles.Game.NoodlesGame CreateShell()
-            {
-                return new Noodles.Game.NoodlesGame("RenderingInputTests");
-            }
-
-            protected override void Initialize()
-            {
-                SpriteBatch = new SpriteBatch(GraphicsDevice);
-            }
-
-            protected override void Update(GameTime gameTime)
-            {
-            }
-
-            protected override void Draw(GameTime gameTime)
-            {
             }
         }
     }

@@ -59,7 +59,7 @@ namespace ContentGen
 		///   sound   &lt;path&gt;                                   silent SoundEffect
 		///   texture &lt;path&gt; &lt;w&gt;x&lt;h&gt; &lt;AARRGGBB&gt;              plain-colour Texture2D
 		///   packed  &lt;path&gt; &lt;w&gt;x&lt;h&gt; &lt;cols&gt;x&lt;rows&gt; &lt;AARRGGBB&gt;  PNG + cpCk frame table (.pck)
-		///   font    &lt;path&gt; &lt;points&gt;                          SpriteFont of plain cells
+		///   font    &lt;path&gt; &lt;points&gt;                          SpriteFont of 5x7 bitmap letters
 		///   fontlist &lt;path&gt; &lt;name&gt;...                       the engine's font list (FontManager)
 		/// A path may hold {a,b,c} to name several assets at once.
 		/// </summary>
