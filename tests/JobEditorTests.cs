@@ -190,7 +190,7 @@ namespace Tests
             Assert.Same(loaded, Editor.SelectedProp);
             WaitShown("object_ui");
 
-            // E-mail: the compose task gets the table as XML (the stand-in shows nothing).
+            // E-mail: the compose task gets the table as XML.
             m_game.Back();
             WaitShown("menu_ui");
             m_game.Tap("btn_export");

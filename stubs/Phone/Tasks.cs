@@ -1,6 +1,7 @@
 // Stands in for Microsoft.Phone.Tasks (Windows Phone 7): MarketplaceDetailTask and
 // EmailComposeTask, which hand over to the phone's marketplace and e-mail apps. Neither app
-// exists here, so Show does nothing visible.
+// exists here: the marketplace task does nothing visible, and the e-mail task prints the mail,
+// its subject line and then its body, to standard output instead of sending it.
 using System;
 
 namespace Microsoft.Phone.Tasks
@@ -26,6 +27,8 @@ namespace Microsoft.Phone.Tasks
 
         public void Show()
         {
+            Console.WriteLine(Subject);
+            Console.WriteLine(Body);
         }
     }
 }
