@@ -1,6 +1,9 @@
 using System;
 using System.IO;
+using System.Reflection;
+using System.Runtime.CompilerServices;
 using Noodles;
+using Noodles.Audio;
 using Noodles.Game;
 using Noodles.IO;
 using Xunit;
@@ -28,6 +31,8 @@ namespace Tests
             PersistentSettings.Initialize(shell);
             Assert.False(PersistentSettings.ContainsKey("cash"));
 
+            // A string setting never given a value is stored as empty, and the ones after it keep.
+            PersistentSettings.SetString("nickname", null);
             PersistentSettings.SetInt32("cash", 1250);
             PersistentSettings.SetString("name", "Ann");
             PersistentSettings.SetBool("sound", true);
@@ -37,6 +42,7 @@ namespace Tests
             PersistentSettings.Clear();
             PersistentSettings.Initialize(shell);
             Assert.Equal(1250, PersistentSettings.GetInt("cash"));
+            Assert.Equal("", PersistentSettings.GetString("nickname"));
             Assert.Equal("Ann", PersistentSettings.GetString("name"));
             Assert.True(PersistentSettings.GetBool("sound"));
         }
@@ -53,6 +59,48 @@ namespace Tests
             InternalPersistentSettings.Initialize(shell);
             Assert.True(InternalPersistentSettings.GetBool("ach_strike"));
             Assert.False(InternalPersistentSettings.GetBool("ach_spare"));
+        }
+
+        [UnsafeAccessor(UnsafeAccessorKind.StaticMethod, Name = "Initialize")]
+        static extern bool InitializeAudio(AudioManager manager, IServiceProvider services);
+
+        static Noodles.Game.GameTime Elapsed(int ms)
+        {
+            Noodles.Game.GameTime time = new Noodles.Game.GameTime();
+            time.Update(new Microsoft.Xna.Framework.GameTime(TimeSpan.Zero, TimeSpan.FromMilliseconds(ms)));
+            return time;
+        }
+
+        [Fact]
+        public void SoundsPlayOnceAndKeepTheirVolumeAfterAFadeOut()
+        {
+            // As GameDriver does: an earlier game in the process left OpenAL marked as started.
+            FieldInfo soundState = typeof(Microsoft.Xna.Framework.Audio.SoundEffect).GetField("_systemState", BindingFlags.NonPublic | BindingFlags.Static);
+            soundState.SetValue(null, Enum.ToObject(soundState.FieldType, 0));
+            using (TestHost game = new TestHost())
+            {
+                InitializeAudio(null, game.Services);
+                // Fewer categories than before: the extra ones go.
+                AudioManager.SetNumberOfCategories(3);
+                AudioManager.SetNumberOfCategories(1);
+                Assert.Equal(1f, AudioManager.GetVolume(0));
+
+                // Played again while it plays, it is still one sound.
+                SoundObject sound = AudioManager.CreateSoundObject("Sound/button", 0);
+                sound.SetVolume(0.8f);
+                sound.Play();
+                sound.Play();
+                Assert.Equal(1, AudioManager.NumSoundsPlaying());
+
+                // A fade-out ends stopped, and the next play, faded in, comes up to its volume.
+                sound.Stop(100);
+                AudioManager.Update(Elapsed(150));
+                Assert.True(sound.IsStopped());
+                Assert.Equal(0.8f, sound.GetVolume());
+                sound.Play(false, 100);
+                AudioManager.Update(Elapsed(150));
+                Assert.Equal(0.8f, sound.GetVolume());
+            }
         }
 
         [Fact]

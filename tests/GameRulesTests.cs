@@ -48,6 +48,8 @@ namespace Tests
 			Assert.True(f[1].IsSpare);
 			Assert.Equal(20, f[0].FrameTotal);
 			Assert.Equal(-1, f[1].FrameTotal);
+			// A frame still waiting holds the running total back.
+			Assert.Equal(-1, f[1].Total);
 			f[2].AddScore(4);
 			f[2].AddScore(2);
 			Assert.Equal(14, f[1].FrameTotal);

@@ -190,6 +190,20 @@ namespace Tests
             Assert.Same(loaded, Editor.SelectedProp);
             WaitShown("object_ui");
 
+            // Moved and saved again under the same name: the file takes the new place.
+            m_game.Tap("move_xz");
+            m_game.Flick(240, 450, 240, 400, 10);
+            Noodles.Vector3 moved = loaded.Position;
+            Assert.True(Math.Abs(moved.Z - placed.Z) > 0.1f);
+            m_game.Back();
+            WaitShown("menu_ui");
+            m_game.Tap("btn_save");
+            using (var s = File.OpenRead(saved))
+            {
+                config = (TableConfig)new XmlSerializer(typeof(TableConfig)).Deserialize(s);
+            }
+            Assert.Equal(moved.Z, config.Props.Single().Z, 3);
+
             // E-mail: the compose task gets the table as XML.
             m_game.Back();
             WaitShown("menu_ui");
@@ -202,7 +216,15 @@ namespace Tests
             Assert.Equal("ShuffleEditor: lane one", email.Subject);
             TableConfig mailed = (TableConfig)new XmlSerializer(typeof(TableConfig)).Deserialize(new StringReader(email.Body));
             Assert.Equal("Stopper_LG", mailed.Props.Single().Name);
-            Assert.Equal(placed.Z, mailed.Props[0].Z, 3);
+            Assert.Equal(moved.Z, mailed.Props[0].Z, 3);
+
+            // A name the storage cannot take: the tooltip says the table was not saved.
+            m_game.Back();
+            WaitShown("menu_ui");
+            m_game.Tap("btn_name");
+            Type(new string('n', 300));
+            m_game.Tap("btn_save");
+            Assert.Equal(BowlingShell.Text["EDITOR-NOT_SAVED"], m_game.Item("tooltip").text);
         }
     }
 }

@@ -26,6 +26,9 @@ namespace Tests
             "  <Item name='logo' x='190' y='650' width='100' height='100' visible='false'" +
             "        trans_in='FADE' trans_in_duration='200' trans_out='FADE' trans_out_duration='200' />" +
             "  <Item name='fillrect' x='0' y='760' width='480' height='40' color='#FFFF0000' />" +
+            "  <Item name='strip' x='0' y='420' width='100' height='40' scrolling='true'>" +
+            "    <Item name='cell' x='0' y='0' width='300' height='40' />" +
+            "  </Item>" +
             "</Menu>";
 
         [Fact]
@@ -37,7 +40,7 @@ namespace Tests
                 Menu menu = menus.Load("menutest");
 
                 Assert.Equal(480, menu.BaseWidth);
-                Assert.Equal(5, menu.Items.Count);
+                Assert.Equal(6, menu.Items.Count);
                 Assert.Equal("play", menu.Items[2].name);
                 Assert.Equal(MenuItemType.TYPE_PLACEMENT, menu.Items[2].type);
                 Assert.Equal(new[] { "start_game", "hide panel" }, menu.Items[2].actions_select);
@@ -120,6 +123,15 @@ namespace Tests
                 Step(menu, 250);
                 Assert.False(logo.visible);
                 Assert.Equal(MenuItemState.Hidden, logo.state);
+
+                // A drag of a few pixels sets a scrolling strip moving, and it glides on, slowing.
+                MenuItem strip = menu.Items["strip"];
+                strip.ItemDragged(6, 0);
+                Step(menu, 16);
+                float first = strip.scroll_x;
+                Step(menu, 16);
+                Assert.True(first < 0 && strip.scroll_x < first, "scroll " + first + ", then " + strip.scroll_x);
+                Assert.True(first - strip.scroll_x < -first);
             }
         }
 

@@ -87,6 +87,41 @@ namespace Tests
         }
 
         [Fact]
+        public void NodeWritesKeepTheFrameAndChildActorsFollowTheirParentsFrame()
+        {
+            PodWriter.Scene s = SmallScene();
+            // The quad moved off the origin, to x 9..11: its bounding sphere is round its centre.
+            s.Meshes[0].Positions = new float[] { 9, 0, 1, 11, 0, 1, 11, 0, -1, 9, 0, -1 };
+            N3DModel m = Read(PodWriter.Write(s));
+            Assert.Equal(10f, m.GetBoundingSphere().Center.X, 4);
+            Assert.Equal((float)Math.Sqrt(2), m.GetBoundingSphere().Radius, 4);
+
+            // A node written while the model is at another frame leaves that frame as it was.
+            m.SetFrame(2f);
+            m.SetNodeMatrix("pin1", Noodles.Matrix.CreateTranslate(0, 1, 0));
+            Assert.Equal(2f, m.GetFrame());
+
+            // A child actor on a node of its parent is rebuilt when the parent's frame moves on.
+            N3DActorObject parent = new N3DActorObject();
+            parent.SetModel(m);
+            parent.Initialize("parent", null, null);
+            N3DActorObject child = new N3DActorObject();
+            child.Initialize("child", parent, "pin1");
+            try
+            {
+                child.GetTransform();
+                Assert.False(child.UpdateTransform);
+                parent.SetFrame(1f);
+                Assert.True(child.UpdateTransform);
+            }
+            finally
+            {
+                N3DActor.RemoveActor(child);
+                N3DActor.RemoveActor(parent);
+            }
+        }
+
+        [Fact]
         public void PositionsAreScaledByFileUnitsOverModelUnits()
         {
             PodWriter.Scene s = SmallScene();
@@ -162,6 +197,44 @@ namespace Tests
                 Microsoft.Xna.Framework.Color centre = pixels[pixels.Length / 2 + device.PresentationParameters.BackBufferWidth / 2];
                 Assert.True(centre.R > 100 && centre.G < 40 && centre.B < 40, "centre pixel " + centre);
                 Assert.Equal(0, pixels[0].R + pixels[0].G + pixels[0].B);
+
+                // A render buffer is drawn into again each frame, not given a new target.
+                Noodles.Rendering.Texture2D buffer = Noodles.Rendering.Texture2D.CreateCachedTexture("Models/n3dtest_red");
+                Renderer.Begin(buffer);
+                Renderer.End();
+                Texture2D target = buffer.GetTexId();
+                Renderer.Begin(buffer);
+                Renderer.End();
+                Assert.Same(target, buffer.GetTexId());
+
+                // A material gets the effect it names, and a full blend factor stays full.
+                s = SmallScene();
+                s.Textures.Clear();
+                s.Materials[0].Texture = -1;
+                s.Materials.Add(new PodWriter.Material { Name = "chrome", Effect = "EnvironmentMap" });
+                N3DModel m = Read(PodWriter.Write(s));
+                m.pMaterial[1].nFlags |= N3DMaterialFlags.N3DMaterialEnableBlending;
+                m.pMaterial[1].pfBlendFactor = new Noodles.Color(1f, 1f, 1f, 1f);
+                m.LoadBuffers();
+                m.LoadEffects();
+                Assert.IsType<EnvironmentMapEffect>(m.pMaterial[1].pEffect);
+                Assert.Equal(N3DEffectType.EnvironmentMap, m.pMaterial[1].nEffectType);
+                Assert.Equal(Microsoft.Xna.Framework.Color.White, m.pMaterial[1].pBlendState.BlendFactor);
+                BasicEffect basic = Assert.IsType<BasicEffect>(m.pMaterial[0].pEffect);
+
+                // Each draw takes the fog and the lights as they are switched now.
+                Renderer.SetLights(m);
+                Renderer.Begin();
+                Renderer.EnabledFog(true);
+                Renderer.DrawModel(m, null, Noodles.Matrix.CreateIdentity());
+                Assert.True(basic.FogEnabled);
+                Assert.True(basic.LightingEnabled && basic.DirectionalLight0.Enabled);
+                Renderer.EnabledFog(false);
+                Renderer.EnableLights(false);
+                Renderer.DrawModel(m, null, Noodles.Matrix.CreateIdentity());
+                Renderer.End();
+                Assert.False(basic.FogEnabled);
+                Assert.False(basic.DirectionalLight0.Enabled);
             }
         }
 

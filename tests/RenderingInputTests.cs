@@ -102,7 +102,9 @@ namespace Tests
                 string dir = Path.Combine(AppContext.BaseDirectory, "Content", "Fonts");
                 Directory.CreateDirectory(dir);
                 File.WriteAllBytes(Path.Combine(dir, "wraptest_12.xnb"), ContentGen.FontWriter.SpriteFont(12));
-                File.WriteAllBytes(Path.Combine(AppContext.BaseDirectory, "Content", "wraptestfonts.xnb"), ContentGen.Xnb.FontList(new System.Collections.Generic.List<string> { "Fonts/wraptest_12" }));
+                // A bitmap font whose image has no charset chunk.
+                File.WriteAllBytes(Path.Combine(dir, "wraptest_plain.pck"), SmallPng);
+                File.WriteAllBytes(Path.Combine(AppContext.BaseDirectory, "Content", "wraptestfonts.xnb"), ContentGen.Xnb.FontList(new System.Collections.Generic.List<string> { "Fonts/wraptest_12", "Fonts/wraptest_plain.pck" }));
                 FontManager.instance = game.Content.Load<FontManager>("wraptestfonts");
                 FontManager.Initialize(game.Services, game.Content.RootDirectory);
                 FontObject font = FontManager.CreateFontObject("wraptest", 12);
@@ -118,6 +120,15 @@ namespace Tests
                 Noodles.Vector2 size = WordWrapping.CalculateStringSize(font, "abcd\nab\nabc");
                 Assert.Equal(font.GetStringWidth("abcd", 0, 4), size.X);
                 Assert.Equal(3 * font.GetHeight(), size.Y);
+
+                // Narrower than one letter: each letter takes a line of its own, and wrapping ends.
+                System.Threading.Tasks.Task<float> narrow = System.Threading.Tasks.Task.Run(() => WordWrapping.CalculateNumberOfLines(font, "ab", 0, 2, 1f));
+                Assert.True(narrow.Wait(10000), "wrapping narrower than a letter never ends");
+                Assert.Equal(2 * font.GetHeight(), narrow.Result);
+
+                // With no charset, the bitmap font has no letters: they measure nothing.
+                FontObject plain = FontManager.CreateFontObject("wraptest_plain");
+                Assert.Equal(0f, plain.GetStringWidth("ab", 0, 2));
             }
         }
 

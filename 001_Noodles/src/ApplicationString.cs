@@ -12,7 +12,7 @@ namespace Noodles
         /// <summary>
         /// The file holds an Int32 count and that many strings, then an Int32 count and that many
         /// keys. Key i maps to string i, so there must be no more keys than strings. Always returns
-        /// true.
+        /// true. The file is closed afterwards, also when a read throws.
         /// </summary>
         public bool Initialize(string stringFilename)
         {
@@ -22,18 +22,25 @@ namespace Noodles
             Noodles.Collections.List<string> strings = new Noodles.Collections.List<string>();
 
             BinaryReader reader = new BinaryReader(s);
-            count = reader.ReadInt32();
-            for (i = 0; i < count; i++)
+            try
             {
-                string str = reader.ReadString();
-                strings.Add(str);
-            }
+                count = reader.ReadInt32();
+                for (i = 0; i < count; i++)
+                {
+                    string str = reader.ReadString();
+                    strings.Add(str);
+                }
 
-            count = reader.ReadInt32();
-            for (i = 0; i < count; i++)
+                count = reader.ReadInt32();
+                for (i = 0; i < count; i++)
+                {
+                    string key = reader.ReadString();
+                    StringDictionary.Add(key, strings[i]);
+                }
+            }
+            finally
             {
-                string key = reader.ReadString();
-                StringDictionary.Add(key, strings[i]);
+                s.Dispose();
             }
 
             return true;

@@ -26,7 +26,7 @@ namespace ShuffleBowling {
 			var networkType = NetworkInterface.NetworkInterfaceType;
 
 			Setup( false,
-				PhoneApplicationService.Current.StartupMode == StartupMode.Launch,
+				PhoneApplicationService.Current.StartupMode != StartupMode.Launch,
 				networkType.ToString(),
 				(string)DeviceExtendedProperties.GetValue( "DeviceManufacturer" ),
 				(string)DeviceExtendedProperties.GetValue( "DeviceName" ),

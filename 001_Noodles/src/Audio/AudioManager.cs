@@ -39,7 +39,6 @@ namespace Noodles.Audio
 
         public static void SetNumberOfCategories(int numCategories)
         {
-            categoryList.Capacity = numCategories;
             // New categories start at full volume, 1.0.
             while (categoryList.Count < numCategories)
             {
@@ -49,6 +48,7 @@ namespace Noodles.Audio
             {
                 categoryList.RemoveAt(categoryList.Count - 1);
             }
+            categoryList.Capacity = numCategories;
 
         }
 
@@ -170,9 +170,12 @@ namespace Noodles.Audio
 
         public static SoundObject CreateSoundObjectStreaming(string filename, bool deleteWhenDone, int category)
         {
-            Stream titleStream = TitleContainer.OpenStream(filename);
-            SoundEffect sfx = SoundEffect.FromStream(titleStream);
-            SoundObject so = new SoundObject(sfx);
+            SoundEffect sfx;
+            using (Stream titleStream = TitleContainer.OpenStream(filename))
+            {
+                sfx = SoundEffect.FromStream(titleStream);
+            }
+            SoundObject so = new SoundObject(sfx, deleteWhenDone);
             so.SetCategory(category);
             return so;
         }

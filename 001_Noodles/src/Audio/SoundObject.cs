@@ -41,6 +41,7 @@ namespace Noodles.Audio
 
         internal void Dispose()
         {
+            m_sfxInstance.Dispose();
         }
         
         internal void Update(Noodles.Game.GameTime gameTime)
@@ -50,16 +51,19 @@ namespace Noodles.Audio
                 m_fadeElapsed += (int)gameTime.ElapsedGameTime();
                 // Clamping keeps a late frame at the target: a 500 ms fade at 600 ms elapsed lands
                 // exactly on it. The fade overwrites m_volume, so GetVolume reports the faded
-                // level.
+                // level while it runs.
                 float blend = MathHelper.Min((float)m_fadeElapsed / (float)m_fadeDuration, 1.0f);
                 m_volume = MathHelper.Lerp(m_fadeFromVolume, m_fadeToVolume, blend);
                 if (m_fadeElapsed >= m_fadeDuration)
                 {
                     m_fadeDuration = 0;
                     // A finished fade-out stops the instance, so AudioManager drops it on its next
-                    // Update.
+                    // Update. The sound gets back the volume it faded from, so a replay is heard.
                     if (m_fadeToVolume == 0.0f)
+                    {
+                        m_volume = m_fadeFromVolume;
                         Stop();
+                    }
                 }
             }
             // Applied even without a fade, so category and master changes reach playing sounds
@@ -158,8 +162,9 @@ namespace Noodles.Audio
             m_fadeElapsed = 0;
             m_sfxInstance.Play();
             // Keeps AudioManager.Update driving fades and volume until the instance reports
-            // Stopped.
-            AudioManager.m_soundList.Add(this);
+            // Stopped. A sound already in the list is not added again.
+            if (!AudioManager.m_soundList.Contains(this))
+                AudioManager.m_soundList.Add(this);
             return true;
         }
 

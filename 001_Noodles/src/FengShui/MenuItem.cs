@@ -1220,7 +1220,7 @@ namespace Noodles.FengShui
                         // DECELERATION_RATE each update, so 1000 becomes 820 and then about 672.
                         scroll_x -= scroll_dx;
                         scroll_dx *= DECELERATION_RATE;
-                        if (Math.Abs(scroll_dx) < 256)
+                        if (Math.Abs(scroll_dx) < 1)
                             scroll_dx = 0;
 
                         // Past the start edge the offset shrinks by 18% per update, springing back

@@ -283,7 +283,8 @@ namespace Noodles.FengShui
                 for (int i = 0; i < menu.localAssets.Keys().Count(); i++)
                 {
                     string n = menu.localAssets.Keys()[i];
-                    bool found = false;
+                    // The menu coming next is already off the stack, so it is checked first.
+                    bool found = nextMenu != null && nextMenu != menu && nextMenu.localAssets.ContainsKey(n);
                     for (int j = 0; j < previousMenus.Count(); j++)
                     {
                         Menu m = previousMenus[j];

@@ -22,7 +22,7 @@ namespace Noodles.Font
         private FontManager m_fontEngine;
         internal float m_maxHeight;
         internal float m_spaceWidth;
-        internal string m_bitmapCharset;
+        internal string m_bitmapCharset = "";
         private FontDescription m_description;
 
         internal SpriteFont SpriteFont { get; private set; }
@@ -72,7 +72,8 @@ namespace Noodles.Font
             // the chunk scan.
             stream.Seek(0, Noodles.IO.SeekOrigin.Begin);
 
-            // If no cfNt chunk is found, m_bitmapCharset stays null.
+            // If no cfNt chunk is found, m_bitmapCharset stays empty, so no character is drawn and
+            // each measures zero.
             if (FindOurChunk(stream))
             {
                 m_bitmapCharset = reader.ReadString();

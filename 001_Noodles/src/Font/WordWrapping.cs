@@ -90,9 +90,9 @@ namespace Noodles.Font
 
         /// <summary>
         /// Returns how many characters from startIndex fit in width. When a word overflows, it
-        /// breaks after the last space. A line with no space splits mid-word, and it returns 0 if
-        /// even the first character is too wide. endSkip is 1 only when a newline ended the line,
-        /// so callers step over it.
+        /// breaks after the last space. A line with no space splits mid-word, and a first character
+        /// wider than the line still takes the line alone, so every line moves on. endSkip is 1
+        /// only when a newline ended the line, so callers step over it.
         /// </summary>
         private static int CalculateWordWrapping(FontObject font, string text, int startIndex, int length, float width, out int endSkip)
         {
@@ -119,6 +119,10 @@ namespace Noodles.Font
                     else if (lastSpace != 0)
                     {
                         writtenChars = lastSpace;
+                    }
+                    else if (charIndex == 0)
+                    {
+                        writtenChars = 1;
                     }
                 }
                 else

@@ -83,7 +83,8 @@ namespace Noodles.Game
                 ISerializable value = null;
 
                 // The three boxed types are built here. Any other type name goes to the shell's
-                // factory, and a value it cannot create is not stored.
+                // factory. A value it cannot create is not stored, and since its payload cannot be
+                // stepped over, the entries after it are not read.
                 if (type.Equals(typeof(BoxedValue).Name))
                 {
                     value = new BoxedValue();
@@ -105,6 +106,10 @@ namespace Noodles.Game
                 {
                     value.Read(stream);
                     m_values[key] = value;
+                }
+                else
+                {
+                    break;
                 }
             }
             stream.Dispose();

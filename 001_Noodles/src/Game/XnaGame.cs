@@ -464,11 +464,13 @@ namespace Noodles.Game
                     try
                     {
                         gamer.BeginAwardAchievement(key, new AsyncCallback(AwardAchievementCompleted), key);
+                        return;
                     }
                     catch (Exception)
                     {
+                        // A request that did not start leaves the key queued below.
+                        m_isBusy = false;
                     }
-                    return;
                 }
             }
 
@@ -491,15 +493,17 @@ namespace Noodles.Game
 
                 SignedInGamer gamer = Gamer.SignedInGamers[PlayerIndex.One];
 
+                // Busy before the request starts, since its completion may run at once and clear
+                // it.
+                m_isBusy = true;
                 try
                 {
                     gamer.BeginAwardAchievement(key, new AsyncCallback(AwardAchievementCompleted), key);
                 }
                 catch (Exception)
                 {
+                    m_isBusy = false;
                 }
-
-                m_isBusy = true;
             }
         }
 
@@ -526,6 +530,7 @@ namespace Noodles.Game
             catch (Exception)
             {
                 // Shit.. dont exceed the server, lets just forget about it for now
+                m_isBusy = false;
             }
         }
 
@@ -626,7 +631,7 @@ namespace Noodles.Game
             // The phone discards the back buffer and its depth at every Present; the desktop keeps
             // them, and the old depth would hide this frame's scene where the last one was nearer.
             GraphicsDevice.Clear(Microsoft.Xna.Framework.Color.Black);
-            Shell.Render(m_updateGameTime);
+            Shell.Render(m_drawGameTime);
         }
 
         void Current_Deactivated(object sender, DeactivatedEventArgs e)

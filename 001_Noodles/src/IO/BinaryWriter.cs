@@ -97,13 +97,13 @@ namespace Noodles.IO
 
         /// <summary>
         /// The prefix is the UTF-8 byte count in 16 bits, from 0 to 65535. Longer counts keep only
-        /// their low 16 bits. Null writes nothing, not even the prefix.
+        /// their low 16 bits. Null is written as the empty string, so a reader stays in step.
         /// </summary>
         public virtual void WriteString(string value)
         {
             if (value == null)
             {
-                return;
+                value = "";
             }
 
             Byte[] bytes = System.Text.Encoding.UTF8.GetBytes(value);

@@ -16,9 +16,10 @@ namespace Noodles.IO
         public static void Initialize(Noodles.Game.NoodlesGame shell)
         {
             m_values = new Dictionary<string, BoxedValue>();
+            FileStream stream = null;
             try
             {
-                FileStream stream = PersistentStorage.GetFileStream(SettingsFile, FileMode.OpenOrCreate);
+                stream = PersistentStorage.GetFileStream(SettingsFile, FileMode.OpenOrCreate);
                 BinaryReader reader = new BinaryReader(stream);
                 int numPairs = reader.ReadInt16();
                 for (int i = 0; i < numPairs; ++i)
@@ -34,6 +35,10 @@ namespace Noodles.IO
             catch (Exception)
             {
                 m_values.Clear();
+                if (stream != null)
+                {
+                    stream.Dispose();
+                }
             }
         }
 

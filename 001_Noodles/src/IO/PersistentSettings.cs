@@ -14,9 +14,10 @@ namespace Noodles.IO {
 
         public static void Initialize(Noodles.Game.NoodlesGame shell) {
             m_values = new Dictionary<string, ISerializable>();
+            FileStream stream = null;
             try {
                 // OpenOrCreate lets a first run start from a new, empty file.
-                FileStream stream = PersistentStorage.GetFileStream(SettingsFile, FileMode.OpenOrCreate);
+                stream = PersistentStorage.GetFileStream(SettingsFile, FileMode.OpenOrCreate);
                 BinaryReader reader = new BinaryReader(stream);
                 if (stream != null) {
                     // The file holds a 16-bit pair count, then for each pair a key, a type name
@@ -49,8 +50,11 @@ namespace Noodles.IO {
                 }
             } catch (Exception) {
                 // Any failure while reading discards everything read so far, leaving an empty
-                // store.
+                // store, and closes the file.
                 m_values.Clear();
+                if (stream != null) {
+                    stream.Dispose();
+                }
             }
 
         }

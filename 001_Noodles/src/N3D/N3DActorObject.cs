@@ -253,7 +253,8 @@ namespace Noodles.N3D
         }
 
         /// <summary>
-        /// When Animation is Model, the same frame is set twice.
+        /// When Animation is Model, the same frame is set twice. Children follow this actor's
+        /// nodes, so they are marked dirty.
         /// </summary>
         public void SetFrame(float frame)
         {
@@ -264,6 +265,10 @@ namespace Noodles.N3D
             if (Model != null)
             {
                 Model.SetFrame(frame);
+            }
+            for (int i = 0; i < m_childenList.Count; i++)
+            {
+                m_childenList[i].SetUpdateTransforms();
             }
         }
 

@@ -150,11 +150,11 @@ namespace Noodles.N3D {
         bm = Blend.InverseBlendFactor;
         break;
       case N3DBlendFunc.N3DBlendFunc_CONSTANT_ALPHA:
-        bm = Blend.SourceColor;
+        bm = Blend.BlendFactor;
         break;
 
       case N3DBlendFunc.N3DBlendFunc_ONE_MINUS_CONSTANT_ALPHA:
-        bm = Blend.SourceColor;
+        bm = Blend.InverseBlendFactor;
         break;
       }
       return bm;
@@ -186,8 +186,9 @@ namespace Noodles.N3D {
     }
     
     /// <summary>
-    /// The cast below requires every material's effect to be a BasicEffect. Any other type throws
-    /// InvalidCastException.
+    /// Each material gets the effect it names. A DualTexture material draws its second pass through
+    /// its own BasicEffect, and the model keeps the DualTextureEffect. The material's colours go to
+    /// BasicEffect materials only.
     /// </summary>
     public bool LoadEffects() {
       GraphicsDevice graphicsDevice = XnaGame.Instance.GraphicsDevice;
@@ -206,7 +207,8 @@ namespace Noodles.N3D {
             pMaterial[i].nEffectType = N3DEffectType.Basic;
           }
           else if(pMaterial[i].pszEffectName.CompareTo("DualTexture") == 0) {
-            pMaterial[i].pEffect = new DualTextureEffect(graphicsDevice);
+            dualTextureEffect = new DualTextureEffect(graphicsDevice);
+            pMaterial[i].pEffect = new BasicEffect(graphicsDevice);
             pMaterial[i].nEffectType = N3DEffectType.DualTexture;
           }
           else if(pMaterial[i].pszEffectName.CompareTo("EnvironmentMap") == 0) {
@@ -221,14 +223,18 @@ namespace Noodles.N3D {
             pMaterial[i].pEffect = new AlphaTestEffect(graphicsDevice);
             pMaterial[i].nEffectType = N3DEffectType.AlphaTest;
           }
-          pMaterial[i].pEffect = new BasicEffect(graphicsDevice);
+          else {
+            pMaterial[i].pEffect = new BasicEffect(graphicsDevice);
+          }
         }
-        BasicEffect beff = (BasicEffect)pMaterial[i].pEffect;
-        beff.Alpha = pMaterial[i].fMatOpacity;
-        beff.DiffuseColor = new Microsoft.Xna.Framework.Vector3(pMaterial[i].pfMatDiffuse.R, pMaterial[i].pfMatDiffuse.G, pMaterial[i].pfMatDiffuse.B);
-        beff.SpecularColor = new Microsoft.Xna.Framework.Vector3(pMaterial[i].pfMatSpecular.R, pMaterial[i].pfMatSpecular.G, pMaterial[i].pfMatSpecular.B);
-        // Shininess is scaled by 127, so 0.5 gives a specular power of 63.5.
-        beff.SpecularPower = (float)(pMaterial[i].fMatShininess * 127);
+        BasicEffect beff = pMaterial[i].pEffect as BasicEffect;
+        if (beff != null) {
+          beff.Alpha = pMaterial[i].fMatOpacity;
+          beff.DiffuseColor = new Microsoft.Xna.Framework.Vector3(pMaterial[i].pfMatDiffuse.R, pMaterial[i].pfMatDiffuse.G, pMaterial[i].pfMatDiffuse.B);
+          beff.SpecularColor = new Microsoft.Xna.Framework.Vector3(pMaterial[i].pfMatSpecular.R, pMaterial[i].pfMatSpecular.G, pMaterial[i].pfMatSpecular.B);
+          // Shininess is scaled by 127, so 0.5 gives a specular power of 63.5.
+          beff.SpecularPower = (float)(pMaterial[i].fMatShininess * 127);
+        }
 
         // Blending Material Setup
         if((pMaterial[i].nFlags & N3DMaterialFlags.N3DMaterialEnableBlending) != 0) {
@@ -245,7 +251,7 @@ namespace Noodles.N3D {
           pMaterial[i].pBlendState.ColorBlendFunction = GL2XNABlendOp(pMaterial[i].eBlendOpRGB);
           pMaterial[i].pBlendState.AlphaBlendFunction = GL2XNABlendOp(pMaterial[i].eBlendOpA);
 
-          pMaterial[i].pBlendState.BlendFactor = new Microsoft.Xna.Framework.Color((byte)(pMaterial[i].pfBlendFactor.R*256), (byte)(pMaterial[i].pfBlendFactor.G * 256), (byte)(pMaterial[i].pfBlendFactor.B * 256), (byte)(pMaterial[i].pfBlendFactor.Alpha * 256));          
+          pMaterial[i].pBlendState.BlendFactor = new Microsoft.Xna.Framework.Color((byte)(pMaterial[i].pfBlendFactor.R*255), (byte)(pMaterial[i].pfBlendFactor.G * 255), (byte)(pMaterial[i].pfBlendFactor.B * 255), (byte)(pMaterial[i].pfBlendFactor.Alpha * 255));          
         }
         else {
           // This is the shared framework instance. Its properties must not be changed.
@@ -331,7 +337,7 @@ namespace Noodles.N3D {
 
         // If there are multiple meshes in the pod, we want a boundingsphere per mesh
         pMesh[i].boundingSphere.Center = ComputeCenter(pMesh[i].boundingBox);
-        pMesh[i].boundingSphere.Radius = pMesh[i].boundingBox.Max.Length();
+        pMesh[i].boundingSphere.Radius = Vector3.Distance(pMesh[i].boundingBox.Max, pMesh[i].boundingSphere.Center);
       }
 
       // Setup Total Model Bounding
@@ -364,7 +370,7 @@ namespace Noodles.N3D {
       }
 
       boundingSphere.Center = ComputeCenter(boundingBox);
-      boundingSphere.Radius = boundingBox.Max.Length();
+      boundingSphere.Radius = Vector3.Distance(boundingBox.Max, boundingSphere.Center);
       
       // Go through all of the Nodes and attach each Node with 
       // its pertaining Mesh Node, found in pMesh
@@ -817,12 +823,12 @@ namespace Noodles.N3D {
 
     /// <summary>
     /// Writes only the frame-zero cache. Root nodes store mIn as given. Any other node combines mIn
-    /// with its parent's computed world matrix before storing it.
+    /// with its parent's world matrix at frame 0 before storing it; the caller's frame is kept.
     /// </summary>
     public void SetWorldMatrix(Matrix mIn, int nIdx) {
       {
         Matrix parent = Matrix.CreateIdentity();
-        fFrame = 0.0f;
+        float oldFrame = fFrame;
         
         // Assume no one will animate Nodes that are directly under the root. Check Node for some special Zero frame?
         if (pNode[nIdx].nIdxParent < 0) // Only valid for world_n3 files
@@ -831,7 +837,9 @@ namespace Noodles.N3D {
           return;
         }
         
+        SetFrame(0.0f);
         this.GetWorldMatrixNoCache(ref parent, pNode[nIdx].nIdxParent);
+        SetFrame(oldFrame);
         mIn.Multiply(parent);
         pWmZeroCache[nIdx] = mIn;
       } 

@@ -89,7 +89,7 @@ namespace Noodles.N3D
 
 			TranslucentDraw = new DepthStencilState();
 			TranslucentDraw.DepthBufferEnable = true;
-			TranslucentDraw.DepthBufferWriteEnable = true;
+			TranslucentDraw.DepthBufferWriteEnable = false;
 
 			LinePointList = new VertexPositionColor[2];
 			LinePointList[0] = new VertexPositionColor();
@@ -265,14 +265,17 @@ namespace Noodles.N3D
 
 							//Set Base Lighting
 							basic.LightingEnabled = false;
-							// Only directional lights are mapped. The effect slot is the light's
-							// position in Lights, so a non-directional light at index 0 leaves
-							// DirectionalLight0 as it was. Slots 0 to 2 match the three entries of
+							basic.DirectionalLight0.Enabled = false;
+							basic.DirectionalLight1.Enabled = false;
+							basic.DirectionalLight2.Enabled = false;
+							// Only enabled directional lights are mapped. The effect slot is the
+							// light's position in Lights, so a non-directional light at index 0
+							// leaves DirectionalLight0 off. Slots 0 to 2 match the three entries of
 							// Lights.
 							for (i = 0; i < NumLights; i++)
 							{
 								N3DLightType type = Lights[i].m_type;
-								if (type == N3DLightType.Directional)
+								if (type == N3DLightType.Directional && Lights[i].m_enabled)
 								{
 									basic.LightingEnabled = true;
 									if (i == 0)
@@ -300,9 +303,9 @@ namespace Noodles.N3D
 							}
 							// Fog settings stored by EnabledFog, FogStart, FogEnd and FogColor are
 							// pushed to the effect here on each draw.
+							basic.FogEnabled = FogEnabled;
 							if (FogEnabled)
 							{
-								basic.FogEnabled = FogEnabled;
 								basic.FogStart = FogStartZ;
 								basic.FogEnd = FogEndZ;
 								basic.FogColor = new Microsoft.Xna.Framework.Vector3(FogColorZ.R, FogColorZ.G, FogColorZ.B);
@@ -351,10 +354,13 @@ namespace Noodles.N3D
 
 							//Set Base Lighting
 							basic2.LightingEnabled = false;
+							basic2.DirectionalLight0.Enabled = false;
+							basic2.DirectionalLight1.Enabled = false;
+							basic2.DirectionalLight2.Enabled = false;
 							for (i = 0; i < NumLights; i++)
 							{
 								N3DLightType type = Lights[i].m_type;
-								if (type == N3DLightType.Directional)
+								if (type == N3DLightType.Directional && Lights[i].m_enabled)
 								{
 									basic2.LightingEnabled = true;
 									if (i == 0)
@@ -380,9 +386,9 @@ namespace Noodles.N3D
 									}
 								}
 							}
+							basic2.FogEnabled = FogEnabled;
 							if (FogEnabled)
 							{
-								basic2.FogEnabled = FogEnabled;
 								basic2.FogStart = FogStartZ;
 								basic2.FogEnd = FogEndZ;
 								basic2.FogColor = new Microsoft.Xna.Framework.Vector3(FogColorZ.R, FogColorZ.G, FogColorZ.B);
@@ -456,9 +462,9 @@ namespace Noodles.N3D
 									}
 								}
 							}
+							reflective.FogEnabled = FogEnabled;
 							if (FogEnabled)
 							{
-								reflective.FogEnabled = FogEnabled;
 								reflective.FogStart = FogStartZ;
 								reflective.FogEnd = FogEndZ;
 								reflective.FogColor = new Microsoft.Xna.Framework.Vector3(FogColorZ.R, FogColorZ.G, FogColorZ.B);
@@ -873,8 +879,9 @@ namespace Noodles.N3D
 
 		/// <summary>
 		/// Lights holds three entries, so lightModel.nNumLight must be at most three. Light i takes
-		/// its name from node i of the model, and its alpha is forced to 1. Entries beyond the new
-		/// count keep older lights, but loops bounded by NumLights ignore them.
+		/// its name from its node, which comes after the mesh nodes, and its alpha is forced to 1.
+		/// Entries beyond the new count keep older lights, but loops bounded by NumLights ignore
+		/// them.
 		/// </summary>
 		public static bool SetLights(N3DModel lightModel)
 		{
@@ -901,7 +908,7 @@ namespace Noodles.N3D
 				Lights[i].m_quadraticAttenuation = light.fQuadraticAttenuation;
 				Lights[i].m_falloffAngle = light.fFalloffAngle;
 				Lights[i].m_falloffExponent = light.fFalloffExponent;
-				Lights[i].m_lightName = lightModel.pNode[i].pszName;
+				Lights[i].m_lightName = lightModel.pNode[lightModel.nNumMeshNode + i].pszName;
 			}
 			return true;
 		}
@@ -956,8 +963,8 @@ namespace Noodles.N3D
 		/// <summary>
 		/// Caches the view-projection product and rebuilds the frustum planes. SetView and
 		/// SetProjection must therefore be called before Begin for culling and Convert3DPointTo2D
-		/// to use the current camera. With a render buffer, drawing goes to a new target of the
-		/// buffer's size, cleared to black, until End.
+		/// to use the current camera. With a render buffer, drawing goes to a target of the
+		/// buffer's size, cleared to black, until End; the buffer's own target once it has one.
 		/// </summary>
 		public static bool Begin(Texture2D renderBuffer)
 		{
@@ -984,7 +991,12 @@ namespace Noodles.N3D
 			if (renderBuffer != null)
 			{
 				RenderTexture = renderBuffer;
-				RenderTarget = new RenderTarget2D(device, (int)RenderTexture.GetWidth(), (int)RenderTexture.GetHeight());
+				// A buffer already holding the target from an earlier End draws into it again.
+				RenderTarget = RenderTexture.GetTexId() as RenderTarget2D;
+				if (RenderTarget == null)
+				{
+					RenderTarget = new RenderTarget2D(device, (int)RenderTexture.GetWidth(), (int)RenderTexture.GetHeight());
+				}
 				device.SetRenderTarget(RenderTarget);
 
 				device.Clear(Microsoft.Xna.Framework.Color.Black);

@@ -79,7 +79,10 @@ namespace Noodles.Rendering
             // Rewinds so the caller can read the stream again.
             stream.Seek(0, IO.SeekOrigin.Begin);
 
-            return new Image(InitializeTextureLoadedFromStream(@file), imageScale);
+            // The premultiplied copy is kept; the decoded source is released.
+            XnaTexture2D premultiplied = InitializeTextureLoadedFromStream(@file);
+            @file.Dispose();
+            return new Image(premultiplied, imageScale);
         }
 
         /// <summary>
@@ -146,7 +149,9 @@ namespace Noodles.Rendering
             {
                 @file = XnaTexture2D.FromStream(device, fileStream);
             }
-            return InitializeTextureLoadedFromStream(@file);
+            XnaTexture2D premultiplied = InitializeTextureLoadedFromStream(@file);
+            @file.Dispose();
+            return premultiplied;
         }
 
     }

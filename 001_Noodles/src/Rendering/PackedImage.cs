@@ -30,7 +30,17 @@ namespace Noodles.Rendering
 		{
 			Stream s = FileStream.OpenResource(name + ".pck");
 			
-			return Initialize(s);
+			try
+			{
+				return Initialize(s);
+			}
+			finally
+			{
+				if (s != null)
+				{
+					s.Dispose();
+				}
+			}
 		}
 
 		/// <summary>

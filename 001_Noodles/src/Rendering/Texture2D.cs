@@ -60,28 +60,25 @@ namespace Noodles.Rendering
         }
 
         /// <summary>
-        /// All three name-based factories do the same thing and ignore the result of Initialize, so
-        /// a failed load still returns an object.
+        /// All three name-based factories do the same thing and give null when the texture cannot
+        /// be loaded.
         /// </summary>
         public static Texture2D GetCachedTexture(string name)
         {
             Texture2D tex = new Texture2D();
-            tex.Initialize(name);
-            return tex;
+            return tex.Initialize(name) ? tex : null;
         }
 
         public static Texture2D CreateTexture(string name)
         {
             Texture2D tex = new Texture2D();
-            tex.Initialize(name);
-            return tex;
+            return tex.Initialize(name) ? tex : null;
         }
 
         public static Texture2D CreateCachedTexture(string name)
         {
             Texture2D tex = new Texture2D();
-            tex.Initialize(name);
-            return tex;
+            return tex.Initialize(name) ? tex : null;
         }
 
         public static Texture2D CreateTexture(int width, int height, TextureFormats format)

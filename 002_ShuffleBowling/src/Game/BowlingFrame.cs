@@ -22,8 +22,13 @@ namespace ShuffleBowling.Game
                 if (PreviousFrame != null)
                 {
                     // Recursive: the running total walks back through every earlier frame. An
-                    // unfinished earlier frame adds -1 to the sum.
-                    return PreviousFrame.Total + FrameTotal;
+                    // unfinished frame, this one or an earlier one, holds the total back at -1.
+                    int previousTotal = PreviousFrame.Total;
+                    if (previousTotal < 0 || FrameTotal < 0)
+                    {
+                        return -1;
+                    }
+                    return previousTotal + FrameTotal;
                 }
 
                 return FrameTotal;

@@ -291,10 +291,11 @@ namespace ShuffleBowling.Game
 			BowlingFrame lastFrame = Frames[Frames.Count()-1];
 			// Strikes thrown on the bonus balls of the last frame are counted on top of its
 			// IsStrike flag. A pin count of NUM_FRAMES means all ten pins, because the pin count
-			// also equals NUM_FRAMES.
+			// also equals NUM_FRAMES. Only a ball on a fresh rack, after a strike or a spare, is a
+			// strike; ten pins after a miss make a spare.
 			for(int b = 1; b < lastFrame.Balls.Length; ++b)
 			{
-				if(lastFrame.Balls[b] == NUM_FRAMES)
+				if(lastFrame.Balls[b] == NUM_FRAMES && (lastFrame.Balls[b - 1] == NUM_FRAMES || (b == 2 && lastFrame.IsSpare)))
 					++strikes;
 			}
 

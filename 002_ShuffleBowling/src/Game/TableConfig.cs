@@ -33,7 +33,9 @@ namespace ShuffleBowling.Game
 			if (PersistentStorage.FileExists(filename))
 			{
 				FileStream fileStream = PersistentStorage.GetFileStream(filename, FileMode.Open);
-				return TryLoadConfig(fileStream, out config);
+				bool loaded = TryLoadConfig(fileStream, out config);
+				fileStream.Dispose();
+				return loaded;
 			}
 			
 			config = null;

@@ -729,9 +729,9 @@ namespace ShuffleBowling.Menu
             // serialize tableconfig to persistent storage
             try
             {
-                // CreateNew mode is used. If the stream cannot be opened or written, the exception
-                // is swallowed, so nothing tells the user the save failed.
-                Noodles.IO.FileStream s = PersistentStorage.GetFileStream("Editor/" + name + ".xml", Noodles.IO.FileMode.CreateNew);
+                // Create mode replaces a level saved earlier under the same name. If the stream
+                // cannot be opened or written, a tooltip tells the user the level was not saved.
+                Noodles.IO.FileStream s = PersistentStorage.GetFileStream("Editor/" + name + ".xml", Noodles.IO.FileMode.Create);
                 XmlSerializer serial = new XmlSerializer(typeof(TableConfig));
                 serial.Serialize(s.BaseStream(), config);
                 s.Dispose();
@@ -739,6 +739,7 @@ namespace ShuffleBowling.Menu
             catch (Exception)
             {
                 // the level is left unsaved
+                ShowTooltip(BowlingShell.Text["EDITOR-NOT_SAVED"]);
             }
         }
     }

@@ -112,9 +112,12 @@ namespace ShuffleBowling.Menu
 		
 		public override void Finished()
 		{
-			// Only these handlers are detached. GameReset, PuckFlicked, GamePaused and
-			// GameUnpaused stay subscribed to the game.
+			// Every handler Initialize attached is detached, since the game may outlive this menu.
 			_game.GameFinished -= new Game.BaseGame.GameEvent(Game_GameFinished);
+			_game.GameReset -= new Game.BaseGame.GameEvent(Game_PuckAiming);
+			_game.PuckFlicked -= new Game.BaseGame.PuckFlickedEvent(Game_PuckFlicked);
+			_game.GamePaused -= new Game.BaseGame.GameEvent(Game_Paused);
+			_game.GameUnpaused -= new Game.BaseGame.GameEvent(Game_Unpaused);
 			_game.PlayerScore -= new Game.BaseGame.PlayerScoreEvent(Game_UserScore);
 			_game.GameStateChanged -= new Game.BaseGame.GameStateChangedEvent(Game_GameStateChanged);
 			
@@ -754,8 +757,9 @@ namespace ShuffleBowling.Menu
 			    }
 			}
 			
-			// A negative FrameTotal leaves the total blank.
-			if (frame.FrameTotal >= 0)
+			// A negative Total, from this frame or an earlier one still waiting, leaves the total
+			// blank.
+			if (frame.Total >= 0)
 			{
 				((BowlingMenuItem)item.children["total"]).SetTextValue(frame.Total);
 			}
@@ -770,9 +774,9 @@ namespace ShuffleBowling.Menu
 				int ball = frame.Balls[j];
 				var ballItem = (BowlingMenuItem)item.children[balls[j]];
 				
-				// For a third ball after a first-ball strike, a frame total of exactly 20 shows
-				// "/" instead of a number.
-				bool divider = (frame.Balls[0] == 10 && frame.FrameTotal == 20 && j == 2);
+				// For a third ball after a first-ball strike and a second ball that is not, a frame
+				// total of exactly 20 shows "/" instead of a number.
+				bool divider = (frame.Balls[0] == 10 && frame.Balls[1] != 10 && frame.FrameTotal == 20 && j == 2);
 				
 				if (divider)
 				{

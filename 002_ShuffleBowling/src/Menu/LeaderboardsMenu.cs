@@ -137,11 +137,11 @@ namespace ShuffleBowling.Menu
 					int targetX = 0;
 					float diffX = (targetX - m_currentLeaderboard.x);
 					
-					// Each frame closes a quarter of the gap, e.g. x=100 moves to 75. The snap
-					// only checks diffX <= 1, so a panel left of centre (diffX > 1) keeps easing.
+					// Each frame closes a quarter of the gap, e.g. x=100 moves to 75, from either
+					// side. Within 4 of the centre the quarter step is under a pixel, so it snaps.
 					m_currentLeaderboard.x += (int) (diffX * 0.25f);
 					
-					if (diffX <= 1)
+					if (System.Math.Abs(diffX) < 4)
 					{
 						m_currentLeaderboard.x = targetX;
 					}

@@ -160,8 +160,8 @@ namespace ShuffleBowling.Menu
 			BowlingMenuItem item = ( BowlingMenuItem )baseItem.Clone( this );
 			item.IntValue = index;
 			item.visible = true;
-			item.y = row * ( baseItem.width + LevelSelectMenu.MARGIN );
-			item.x = col * ( baseItem.height + LevelSelectMenu.MARGIN );
+			item.y = row * ( baseItem.height + LevelSelectMenu.MARGIN );
+			item.x = col * ( baseItem.width + LevelSelectMenu.MARGIN );
 
 			// Set name
 			item.children[ "text" ].text = name;

@@ -81,8 +81,8 @@ namespace ShuffleBowling.Menu
 					break;
 				
 				default:
-					// start a new game if there is no saved game
-					if (hasSavedGame == false)
+					// start a new game if there is no saved game; practice never takes up the save
+					if (hasSavedGame == false || BowlingShell.Mode == GameMode.Practice)
 					{
 						game.StartNewGame();
 					}

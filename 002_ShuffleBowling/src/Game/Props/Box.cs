@@ -54,6 +54,7 @@ namespace ShuffleBowling.Game.Props
 		}
 		
 		public Box (String name, float width, float height, float length, Vector3 position)
+			: base(name, position)
 		{
 			Initialize(width, height, length, 0.0f);
 			

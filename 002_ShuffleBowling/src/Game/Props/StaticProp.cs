@@ -18,7 +18,7 @@ namespace ShuffleBowling.Game.Props {
 	public class StaticProp : Prop {
 		public StaticProp ( string name ) : base( name ) { Initialize(); }
 		public StaticProp ( string name, N3DModel model, Noodles.Vector3 position )
-			: base( name, model ) { Initialize(); }
+			: base( name, model ) { Initialize(); Position = position; }
 
 		public override Noodles.Vector3 Position {
 			get { return new Noodles.Vector3() { X = m_translation.X, Y = m_translation.Y, Z = m_translation.Z }; }
