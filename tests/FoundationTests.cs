@@ -1,6 +1,5 @@
 using System;
 using System.IO;
-using System.Reflection;
 using System.Runtime.CompilerServices;
 using Noodles;
 using Noodles.Audio;
@@ -74,9 +73,8 @@ namespace Tests
         [Fact]
         public void SoundsPlayOnceAndKeepTheirVolumeAfterAFadeOut()
         {
-            // As GameDriver does: an earlier game in the process left OpenAL marked as started.
-            FieldInfo soundState = typeof(Microsoft.Xna.Framework.Audio.SoundEffect).GetField("_systemState", BindingFlags.NonPublic | BindingFlags.Static);
-            soundState.SetValue(null, Enum.ToObject(soundState.FieldType, 0));
+            // An earlier game in the process left OpenAL marked as started.
+            GameDriver.RestartSound();
             using (TestHost game = new TestHost())
             {
                 InitializeAudio(null, game.Services);

@@ -55,6 +55,12 @@ namespace Tests
         static readonly FieldInfo s_soundState = typeof(Microsoft.Xna.Framework.Audio.SoundEffect)
             .GetField("_systemState", BindingFlags.NonPublic | BindingFlags.Static);
 
+        // Marks the sound system as not started, so the next game in the process starts OpenAL.
+        internal static void RestartSound()
+        {
+            s_soundState.SetValue(null, Enum.ToObject(s_soundState.FieldType, 0));
+        }
+
         readonly Thread m_thread;
         readonly SemaphoreSlim m_run = new SemaphoreSlim(0);
         readonly SemaphoreSlim m_held = new SemaphoreSlim(0);
@@ -86,7 +92,7 @@ namespace Tests
             PhoneHost.ReadBack = () => m_back;
 
             ((List<IntPtr>)s_deadContexts.GetValue(null)).Clear();
-            s_soundState.SetValue(null, Enum.ToObject(s_soundState.FieldType, 0));
+            RestartSound();
             // The actors of an earlier game in the process (its room) are drawn with its disposed device.
             foreach (string list in new[] { "ActorList", "ActorDrawList" })
             {

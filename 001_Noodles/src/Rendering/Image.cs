@@ -79,15 +79,12 @@ namespace Noodles.Rendering
             // Rewinds so the caller can read the stream again.
             stream.Seek(0, IO.SeekOrigin.Begin);
 
-            // The premultiplied copy is kept; the decoded source is released.
-            XnaTexture2D premultiplied = InitializeTextureLoadedFromStream(@file);
-            @file.Dispose();
-            return new Image(premultiplied, imageScale);
+            return new Image(InitializeTextureLoadedFromStream(@file), imageScale);
         }
 
         /// <summary>
         /// Returns a render target copy whose RGB is multiplied by alpha, with alpha kept. A pixel
-        /// (200, 100, 0, 128) becomes about (100, 50, 0, 128).
+        /// (200, 100, 0, 128) becomes about (100, 50, 0, 128). The source texture is disposed.
         /// </summary>
         static XnaTexture2D InitializeTextureLoadedFromStream(XnaTexture2D @file)
         {
@@ -134,6 +131,8 @@ namespace Noodles.Rendering
 
             // Done! Unset our RenderTarget so we can work with it
             device.SetRenderTarget(null);
+            // Only the copy is kept; the decoded source is released.
+            @file.Dispose();
 
             // The target was unset above so it can be drawn as a texture. A RenderTarget2D is a
             // Texture2D.
@@ -149,9 +148,7 @@ namespace Noodles.Rendering
             {
                 @file = XnaTexture2D.FromStream(device, fileStream);
             }
-            XnaTexture2D premultiplied = InitializeTextureLoadedFromStream(@file);
-            @file.Dispose();
-            return premultiplied;
+            return InitializeTextureLoadedFromStream(@file);
         }
 
     }
