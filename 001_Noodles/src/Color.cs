@@ -77,7 +77,7 @@ namespace Noodles
         public static readonly Color Green = new Color(0.0f, 1.0f, 0.0f);
         public static readonly Color Blue = new Color(0.0f, 0.0f, 1.0f);
         public static readonly Color Yellow = new Color(1.0f, 1.0f, 0.0f);
-        public static readonly Color Magneta = new Color(1.0f, 0.0f, 1.0f);
+        public static readonly Color Magenta = new Color(1.0f, 0.0f, 1.0f);
         public static readonly Color Cyan = new Color(0.0f, 1.0f, 1.0f);
         
         public static readonly Color CornflowerBlue = new Color(0.39f, 0.58f, 0.92f);

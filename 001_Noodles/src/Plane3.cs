@@ -33,14 +33,14 @@ namespace Noodles
         /// </summary>
         public void Normalize()
         {
-            float invDistance = 1.0f / (float)System.Math.Sqrt(Normal.X * Normal.X
+            float invLength = 1.0f / (float)System.Math.Sqrt(Normal.X * Normal.X
                                          + Normal.Y * Normal.Y
                                          + Normal.Z * Normal.Z);
-            Normal.X *= invDistance;
-            Normal.Y *= invDistance;
-            Normal.Z *= invDistance;
+            Normal.X *= invLength;
+            Normal.Y *= invLength;
+            Normal.Z *= invLength;
 
-            Distance *= invDistance;
+            Distance *= invLength;
 
 
         }
@@ -56,7 +56,7 @@ namespace Noodles
             return Plane3Type.Coplanar;
         }
 
-        public Plane3Type CLassifyFrontOrBack(Vector3 vector)
+        public Plane3Type ClassifyFrontOrBack(Vector3 vector)
         {
             float distance = vector.X * Normal.X
                             + vector.Y * Normal.Y
