@@ -100,12 +100,12 @@ namespace Noodles.Rendering
 					m_rotations = new int[m_numFrames];
 					for (int k = 0; k < m_numFrames; k++)
 					{
-						int width = reader.Read7BitEncoded();
+						int flags = reader.Read7BitEncoded();
 						// Bit 7 clear means a frame with its own size index and source rectangle.
 						// Bit 7 set means a copy of frame firstFrame's geometry, with rotation in
 						// the low three bits. firstFrame must already have been read, since later
 						// entries are still 0.
-						if ((width >> 7 & 1) == 0)
+						if ((flags >> 7 & 1) == 0)
 						{
 							int widthIndex = reader.Read7BitEncoded();
 							m_frameWidths[k] = widths[widthIndex];
@@ -118,7 +118,7 @@ namespace Noodles.Rendering
 						else
 						{
 							int firstFrame = reader.Read7BitEncoded();
-							m_rotations[k] = width & 7;
+							m_rotations[k] = flags & 7;
 							m_frameWidths[k] = m_frameWidths[firstFrame];
 							m_frameHeights[k] = m_frameHeights[firstFrame];
 							m_xs[k] = m_xs[firstFrame];
