@@ -68,30 +68,29 @@ namespace Noodles.Rendering
         {
             // Pipeline textures are used as loaded. Only the stream paths premultiply here.
             XnaTexture2D texture = XnaGame.Instance.Content.Load<XnaTexture2D>(filename);
-            Image img = new Image(texture, imageScale);
-            return img;
+            return new Image(texture, imageScale);
         }
 
         static public Image GetImage(IO.Stream stream, float imageScale)
         {
             GraphicsDevice device = XnaGame.Instance.GraphicsDevice;
-            XnaTexture2D @file = XnaTexture2D.FromStream(device, stream.BaseStream());
+            XnaTexture2D texture = XnaTexture2D.FromStream(device, stream.BaseStream());
             // Rewinds so the caller can read the stream again.
             stream.Seek(0, IO.SeekOrigin.Begin);
 
-            return new Image(InitializeTextureLoadedFromStream(@file), imageScale);
+            return new Image(InitializeTextureLoadedFromStream(texture), imageScale);
         }
 
         /// <summary>
         /// Returns a render target copy whose RGB is multiplied by alpha, with alpha kept. A pixel
         /// (200, 100, 0, 128) becomes about (100, 50, 0, 128). The source texture is disposed.
         /// </summary>
-        static XnaTexture2D InitializeTextureLoadedFromStream(XnaTexture2D @file)
+        static XnaTexture2D InitializeTextureLoadedFromStream(XnaTexture2D source)
         {
             GraphicsDevice device = Noodles.Game.XnaGame.Instance.GraphicsDevice;
 
             // Render into a new target so the colors can be premultiplied by the alpha
-            RenderTarget2D scratch = new RenderTarget2D(device, @file.Width, @file.Height);
+            RenderTarget2D scratch = new RenderTarget2D(device, source.Width, source.Height);
 
             // Blend to multiply the colors by the alpha (don't touch the alpha)
             BlendState blendColor = new BlendState()
@@ -122,17 +121,17 @@ namespace Noodles.Rendering
             using (SpriteBatch spriteBatch = new SpriteBatch(device))
                                     {
                                         spriteBatch.Begin(SpriteSortMode.Immediate, blendColor);
-                                        spriteBatch.Draw(@file, @file.Bounds, XnaColor.White);
+                                        spriteBatch.Draw(source, source.Bounds, XnaColor.White);
                                         spriteBatch.End();
                                         spriteBatch.Begin(SpriteSortMode.Immediate, blendAlpha);
-                                        spriteBatch.Draw(@file, @file.Bounds, XnaColor.White);
+                                        spriteBatch.Draw(source, source.Bounds, XnaColor.White);
                                         spriteBatch.End();
                                     }
 
             // Done! Unset our RenderTarget so we can work with it
             device.SetRenderTarget(null);
             // Only the copy is kept; the decoded source is released.
-            @file.Dispose();
+            source.Dispose();
 
             // The target was unset above so it can be drawn as a texture. A RenderTarget2D is a
             // Texture2D.
@@ -143,12 +142,12 @@ namespace Noodles.Rendering
         {
             GraphicsDevice device = XnaGame.Instance.GraphicsDevice;
 
-            XnaTexture2D @file = null;
+            XnaTexture2D texture = null;
             using (Stream fileStream = TitleContainer.OpenStream("Content\\" + assetName + ".png"))
             {
-                @file = XnaTexture2D.FromStream(device, fileStream);
+                texture = XnaTexture2D.FromStream(device, fileStream);
             }
-            return InitializeTextureLoadedFromStream(@file);
+            return InitializeTextureLoadedFromStream(texture);
         }
 
     }
