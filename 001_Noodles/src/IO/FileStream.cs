@@ -113,9 +113,8 @@ namespace Noodles.IO
         {
             if (!File.Exists(Path.Combine(System.AppContext.BaseDirectory, "Content", assetName)))
                 return null;
-            System.IO.Stream m_baseStream = TitleContainer.OpenStream("Content\\" + assetName);
-            NoodlesIO.Stream stream = new FileStream(m_baseStream);
-            return stream;
+            System.IO.Stream baseStream = TitleContainer.OpenStream("Content\\" + assetName);
+            return new FileStream(baseStream);
         }
         #endregion
 
@@ -134,8 +133,7 @@ namespace Noodles.IO
         {
             // The cast goes through int, so Noodles SeekOrigin values must keep the same numbers
             // and order as System.IO.SeekOrigin.
-            int origin_ = (int)origin;
-            return m_baseStream.Seek(offset, (System.IO.SeekOrigin)origin_);
+            return m_baseStream.Seek(offset, (System.IO.SeekOrigin)(int)origin);
         }
 
         public override void Write(byte[] buffer, int offset, int count)
@@ -145,7 +143,7 @@ namespace Noodles.IO
 
         public override void WriteByte(byte value)
         {
-            m_baseStream.WriteByte((byte)value);
+            m_baseStream.WriteByte(value);
         }
 
         public override void Flush()

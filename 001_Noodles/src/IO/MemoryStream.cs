@@ -132,8 +132,7 @@ namespace Noodles.IO
         {
             // The cast goes through int, so Noodles SeekOrigin values must match
             // System.IO.SeekOrigin numerically.
-            int origin_ = (int)origin;
-            return m_baseStream.Seek(offset, (System.IO.SeekOrigin)origin_);
+            return m_baseStream.Seek(offset, (System.IO.SeekOrigin)(int)origin);
         }
 
         public override void Write(byte[] buffer, int offset, int count)
@@ -143,7 +142,7 @@ namespace Noodles.IO
 
         public override void WriteByte(byte value)
         {
-            m_baseStream.WriteByte((byte)value);
+            m_baseStream.WriteByte(value);
         }
 
         public override void Flush()
