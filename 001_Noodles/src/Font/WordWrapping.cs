@@ -262,14 +262,13 @@ namespace Noodles.Font
 
         /// <summary>
         /// Draws lines until the next one would not fit inside bounds, then returns the characters
-        /// left undrawn (0 when all fit). charsToSkip tracks the absolute position, and
-        /// writeStartIndex is reused as a count.
+        /// left undrawn (0 when all fit).
         /// </summary>
         public static int DrawWordWrappedString(Graphics graphics, FontObject font, string text, int startIndex, int length, Rectangle bounds, Color color, JustificationType justification)
         {
             float diff;
-            int charsToSkip = startIndex;
             int writeStartIndex = startIndex;
+            int charCount = 0;
             float x = bounds.X;
             float y = bounds.Y;
             bool stop = false;
@@ -277,14 +276,14 @@ namespace Noodles.Font
             {
                 if (y + font.GetHeight() <= (bounds.Y + bounds.Height))
                 {
-                    writeStartIndex = SkipWhiteSpace(text, charsToSkip, length);
-                    charsToSkip += writeStartIndex;
-                    length -= writeStartIndex;
+                    charCount = SkipWhiteSpace(text, writeStartIndex, length);
+                    writeStartIndex += charCount;
+                    length -= charCount;
                     int wordsSkip;
-                    writeStartIndex = CalculateWordWrapping(font, text, charsToSkip, length, bounds.Width, out wordsSkip);
+                    charCount = CalculateWordWrapping(font, text, writeStartIndex, length, bounds.Width, out wordsSkip);
                     // An empty line draws nothing but still moves y down, so blank lines keep
                     // their height.
-                    if (writeStartIndex != 0)
+                    if (charCount != 0)
                     {
                         switch (justification)
                         {
@@ -297,20 +296,20 @@ namespace Noodles.Font
                                 {
                                     // Width 200 with a 120-wide line gives diff 80, so x =
                                     // bounds.X + 40; Right would give bounds.X + 80.
-                                    diff = bounds.Width - font.GetStringWidth(text, charsToSkip, writeStartIndex);
+                                    diff = bounds.Width - font.GetStringWidth(text, writeStartIndex, charCount);
                                     x = bounds.X + (diff / 2);
                                 }
                                 break;
                             case JustificationType.Right:
                                 {
-                                    x = bounds.X + bounds.Width - font.GetStringWidth(text, charsToSkip, writeStartIndex);
+                                    x = bounds.X + bounds.Width - font.GetStringWidth(text, writeStartIndex, charCount);
                                 }
                                 break;
                         }
-                        graphics.DrawString(font, text, charsToSkip, writeStartIndex, x, y, color, 0, 0);
+                        graphics.DrawString(font, text, writeStartIndex, charCount, x, y, color, 0, 0);
                     }
-                    charsToSkip += writeStartIndex + wordsSkip;
-                    length -= writeStartIndex + wordsSkip;
+                    writeStartIndex += charCount + wordsSkip;
+                    length -= charCount + wordsSkip;
                     y += font.GetHeight();
                 }
                 else
