@@ -27,8 +27,7 @@ namespace Noodles
                 count = reader.ReadInt32();
                 for (i = 0; i < count; i++)
                 {
-                    string str = reader.ReadString();
-                    strings.Add(str);
+                    strings.Add(reader.ReadString());
                 }
 
                 count = reader.ReadInt32();

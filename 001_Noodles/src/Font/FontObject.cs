@@ -147,8 +147,7 @@ namespace Noodles.Font
         {
             if (IsSystemFont)
             {
-                Vector2 siz = SpriteFont.MeasureString(ch.ToString());
-                return siz.X;
+                return SpriteFont.MeasureString(ch.ToString()).X;
             }
             else
             {

@@ -212,8 +212,7 @@ namespace Noodles.Font
             {
                 w = font.GetStringWidth(text, startIndex, length);
             }
-            Vector2 size = new Vector2(){X=w,Y=h};
-            return size;
+            return new Vector2(w, h);
 
         }
 
@@ -229,8 +228,7 @@ namespace Noodles.Font
                 width = Math.Max(width, font.GetStringWidth(text, wrapping[i].Offset, wrapping[i].Length));
                 height += font.GetHeight();
             }
-            Vector2 size = new Vector2(){X=width, Y=height};
-            return size;
+            return new Vector2(width, height);
 
         }
 

@@ -230,8 +230,7 @@ namespace Noodles.Game
                 // frame skips Shell.Update.
                 if (SimulateTitleUpdate && !m_hasShownTitleUpdate)
                 {
-                    PlayerIndex p = PlayerIndex.One;
-                    GamePadState gamepadState = GamePad.GetState(p);
+                    GamePadState gamepadState = GamePad.GetState(PlayerIndex.One);
                     if (gamepadState.Buttons.Back == ButtonState.Pressed)
                     {
                         ShowTitleUpdateMessageAsync();

@@ -83,9 +83,7 @@ namespace Noodles.Rendering
 
         public static Texture2D CreateTexture(int width, int height, TextureFormats format)
         {
-            Texture2D tex = new Texture2D();
-
-            return tex;
+            return new Texture2D();
         }
     }
 }
