@@ -89,7 +89,7 @@ namespace Noodles.Game
 
         // Achievements
         private static bool m_isBusy = false;
-        private static bool m_syncronizeAchievements = false;
+        private static bool m_synchronizeAchievements = false;
 
         //Gets set when the achievements are retrieved.
         //It can then be used in AwardAchievement to skip achievements that are already earned.
@@ -253,7 +253,7 @@ namespace Noodles.Game
 
             // Lets the first achievement fetch queue offline-earned awards for upload. It is
             // cleared once that upload starts.
-            m_syncronizeAchievements = true;
+            m_synchronizeAchievements = true;
 
             m_isTrialMode = Guide.IsTrialMode;
             m_pendingAchievements = new Noodles.Collections.List<string>();
@@ -393,7 +393,7 @@ namespace Noodles.Game
                         {
                             item.ForceEarned = true;
 
-                            if(m_syncronizeAchievements)
+                            if(m_synchronizeAchievements)
                             {
                                 m_pendingAchievements.Add(a.Key);
                             }
@@ -407,11 +407,11 @@ namespace Noodles.Game
                 }
 
                 // Try and award pending achievements
-                if (m_syncronizeAchievements && m_pendingAchievements.Count() > 0)
+                if (m_synchronizeAchievements && m_pendingAchievements.Count() > 0)
                 {
                     // Cleared before uploading, so later fetches, including the one after the
                     // queue drains, do not queue the same keys again.
-                    m_syncronizeAchievements = false;
+                    m_synchronizeAchievements = false;
                     AwardPendingAchievement();
                 }
 
