@@ -44,11 +44,10 @@ namespace ShuffleBowling.Game.Props {
 			base.Update( gameTime );
 
 			// Angle grows with the parent's elapsed time.
-			m_radians = (float)Noodles.Math.PI * Parent.ElapsedTime;
+			m_radians = Noodles.Math.PI * Parent.ElapsedTime;
 			// Spin is applied on top of the mesh transform, so only the drawn coin turns and its
 			// collider does not.
-			Microsoft.Xna.Framework.Matrix newTransform = Microsoft.Xna.Framework.Matrix.CreateRotationY( m_radians ) * Mesh.WorldTransform.Matrix;
-			TransformMatrix.SetXnaMatrix( newTransform );
+			TransformMatrix.SetXnaMatrix( Microsoft.Xna.Framework.Matrix.CreateRotationY( m_radians ) * Mesh.WorldTransform.Matrix );
 		}
 
 		/// <summary>

@@ -225,10 +225,9 @@ namespace ShuffleBowling.Game.Props
         {
             base.Update(gameTime);
 
-            Microsoft.Xna.Framework.Matrix wt = Body.BufferedStates.InterpolatedStates.WorldTransform;
             // Translate offsets the model relative to the physics body, as Pin does for its centre
             // of gravity.
-            TransformMatrix.SetXnaMatrix(Translate * wt);
+            TransformMatrix.SetXnaMatrix(Translate * Body.BufferedStates.InterpolatedStates.WorldTransform);
         }
     }
 }

@@ -200,7 +200,7 @@ namespace ShuffleBowling.Game.Props
 		{
 			base.Update(gameTime);
 			// ElapsedGameTime is treated as milliseconds here.
-			float seconds = (float)gameTime.ElapsedGameTime() / 1000f;
+			float seconds = gameTime.ElapsedGameTime() / 1000f;
 			this.collisionTimer -= seconds;
 
 			// True once no tagged contact has been created for 0.1 seconds.

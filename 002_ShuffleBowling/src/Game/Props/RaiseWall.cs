@@ -107,7 +107,7 @@ namespace ShuffleBowling.Game.Props
 			// A wall that is rising or already up ignores further exits from the trigger.
 			if ( IsDown() )
 			{
-				Prop otherProp = ( Prop )((BroadPhaseEntry)other).Tag;
+				Prop otherProp = ( Prop )other.Tag;
 				if ( otherProp is Puck )
 				{
 					// Delay the raising so the puck actually clears the wall
