@@ -128,10 +128,10 @@ namespace ShuffleBowling.Game.Props
 
         public override Matrix GetWorldTransform()
         {
-            Vector3 euler = new Vector3(m_worldTranslation.X, m_worldTranslation.Y, m_worldTranslation.Z);
+            Vector3 translation = new Vector3(m_worldTranslation.X, m_worldTranslation.Y, m_worldTranslation.Z);
             Vector3 eulerRot = new Vector3(0, Math.ToRadians(Rotation), 0);
             // The drawn transform uses only the base point and rotation, without the swing offset.
-            return Matrix.CreateMatrix(eulerRot, TransformScale, euler);
+            return Matrix.CreateMatrix(eulerRot, TransformScale, translation);
         }
 
         public override void Reset()
