@@ -83,7 +83,7 @@ namespace ShuffleBowling
                 case GameMode.Editor:
                 case GameMode.Challenge:
                     {
-                        PuzzleGame game2 = (PuzzleGame)_game;
+                        PuzzleGame puzzleGame = (PuzzleGame)_game;
                         Items["stars_ui"].visible = true;
                         if (BowlingShell.Mode == GameMode.Challenge)
                         {
@@ -107,16 +107,16 @@ namespace ShuffleBowling
                             }
                         }
 
-                        Items["stars_ui"].children["score"].text = game2.Score.ToString();
+                        Items["stars_ui"].children["score"].text = puzzleGame.Score.ToString();
                         // The stars item starts on the frame that matches the number of stars
                         // earned.
-                        Items["stars"].initial_frame = game2.Stars;
+                        Items["stars"].initial_frame = puzzleGame.Stars;
 
                         MenuItem pointsneeded = Items["stars_ui"].children["points_needed"];
 
-                        if (game2.PointsNeeded > 0)
+                        if (puzzleGame.PointsNeeded > 0)
                         {
-                            pointsneeded.text = String.Format(BowlingShell.Text[pointsneeded.text_key], game2.PointsNeeded);
+                            pointsneeded.text = String.Format(BowlingShell.Text[pointsneeded.text_key], puzzleGame.PointsNeeded);
                             pointsneeded.visible = true;
                         }
                         else
@@ -175,8 +175,8 @@ namespace ShuffleBowling
                         // select.
                         if (BowlingShell.CurrentChallengeLevel>=11)
                         {
-                            int step = 3;
-                            if (BowlingShell.CurrentChallengePage < step - 1)
+                            int pageCount = 3;
+                            if (BowlingShell.CurrentChallengePage < pageCount - 1)
                             {
                                 BowlingShell.CurrentChallengePage++;
                             }
