@@ -86,7 +86,7 @@ namespace ShuffleBowling.Menu
 					
 					var bowling = (Game.BowlingGame)_game;
 					bowling.DisplayExciter += new Game.BowlingGame.DisplayExciterEvent(Game_DisplayExciter);
-					for (int i = 0; i < 10; i++)
+					for (int i = 0; i < Game.BowlingGame.NUM_FRAMES; i++)
 					{
 						m_fullScoreboardItem.children["frame" + i].children["num"].text = (i + 1).ToString();
 					}
@@ -245,11 +245,11 @@ namespace ShuffleBowling.Menu
 				        // Slider position as a fraction from 0 at the near end to 1 at the far
 				        // end. Near sits 5.8 units in front of the table front, so the slider's
 				        // bottom shows the whole table.
-				        var amt = (near - _game.CurrentCamera.Target.Z) / (float)far;
+				        var amt = (near - _game.CurrentCamera.Target.Z) / far;
 				        // Screen Y grows downward, so dragging up gives a negative delta.
 				        // Subtracting it raises amt and moves the target toward the back of the
 				        // table.
-				        var delta = (touch.Y - touch.PreviousY) / (float)sliderHeight;
+				        var delta = (touch.Y - touch.PreviousY) / sliderHeight;
 				        
 				        amt = Math.Clamp(amt - delta, 0, 1);
 				        
@@ -257,7 +257,7 @@ namespace ShuffleBowling.Menu
 				        // Example: near = -4, far = 10, amt = 0.5 puts the target at Z = -9. The
 				        // position moves by the same dz, so the camera slides along the table
 				        // without changing its view angle.
-				        _game.CurrentCamera.Target.Z = ((float)far * amt * -1 + near);
+				        _game.CurrentCamera.Target.Z = (far * amt * -1 + near);
 				        var dz = _game.CurrentCamera.Target.Z - z;
 				        _game.CurrentCamera.Position.Z += dz;
 			        }
@@ -265,7 +265,7 @@ namespace ShuffleBowling.Menu
 			    
 			    // This is recomputed every frame, even without a touch, so the knob follows camera
 			    // moves from RevolveAroundYAxis or a reset.
-			    var dy = (near - _game.CurrentCamera.Target.Z) / (float)far;
+			    var dy = (near - _game.CurrentCamera.Target.Z) / far;
 			    Items["slider"].y = sliderHeight - (int)(sliderHeight * dy);
 			    
 				// Canvas
@@ -323,9 +323,7 @@ namespace ShuffleBowling.Menu
 					Items["ready-ui"].Hide();
 					break;
 				case Game.GameState.Scoring:
-					// Mode 0 here is assumed to be Bowling, from the scoreboard handling that
-					// follows.
-					if (_game.Mode == 0)
+					if (_game.Mode == Game.GameMode.Bowling)
 					{
 						m_scoreboardTimer = 0;
 						Items["full_scoreboard"].visible = false;
@@ -721,7 +719,7 @@ namespace ShuffleBowling.Menu
 			{
 				var game = (Game.PassAndPlayGame)_game;
 				
-				for (int i = 0; i < 2; i++)
+				for (int i = 0; i < Game.PassAndPlayGame.NUM_PLAYERS; i++)
 				{
 					var playerItem = passnplayItem.children[i];
 					
