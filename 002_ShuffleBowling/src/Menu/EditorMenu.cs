@@ -321,13 +321,13 @@ namespace ShuffleBowling.Menu
                         // Camera depth as a fraction of the table: 0 at the front edge and 1 a
                         // full table length behind it. A drag over the slider's whole range moves
                         // it by 1, clamped to 0..1.
-                        float before = (_game.TableFrontZ - _game.CurrentCamera.Target.Z) / (float)_game.TableLength;
-                        float delta = (nextTouch.Y - nextTouch.PreviousY) / (float)range;
+                        float before = (_game.TableFrontZ - _game.CurrentCamera.Target.Z) / _game.TableLength;
+                        float delta = (nextTouch.Y - nextTouch.PreviousY) / range;
                         before = Noodles.Math.Clamp(before - delta, 0, 1);
 
                         // update target
                         float depth = _game.CurrentCamera.Target.Z;
-                        _game.CurrentCamera.Target.Z = -(float)(_game.TableLength * before) + _game.TableFrontZ;
+                        _game.CurrentCamera.Target.Z = -(_game.TableLength * before) + _game.TableFrontZ;
                         delta = _game.CurrentCamera.Target.Z - depth;
                         // The position follows the target by the same amount, so the view angle
                         // stays the same while the camera moves along the table.
@@ -337,7 +337,7 @@ namespace ShuffleBowling.Menu
 
                 // update slider from camera depth
                 {
-                    float value = (_game.TableFrontZ - _game.CurrentCamera.Target.Z) / (float)_game.TableLength;
+                    float value = (_game.TableFrontZ - _game.CurrentCamera.Target.Z) / _game.TableLength;
                     // The slider knob is placed from the camera depth, with the top at full depth.
                     // For example, a range of 200 at depth 0.25 gives y 150.
                     Items["slider"].y = range - (int)(range * value);
@@ -359,7 +359,7 @@ namespace ShuffleBowling.Menu
                                     {
                                         // don/t worry about y axis, it's camera rotation
                                         float deltaX = (nextTouch.X - nextTouch.PreviousX) * 0.25f; 
-                                        _game.CurrentCamera.RevolveAroundYAxis(deltaX * (float)(0.01f));
+                                        _game.CurrentCamera.RevolveAroundYAxis(deltaX * 0.01f);
                                     }
                                 }
                                 break;
