@@ -138,8 +138,8 @@ namespace ShuffleBowling.Menu
             physicsButton = Items["physics"];
             
             // set up "new object" scrollview
-            MenuItem scollbox = Items["new_object_ui"].children["scrollbox"];
-            MenuItem cloneBase = scollbox.children["item"];
+            MenuItem scrollbox = Items["new_object_ui"].children["scrollbox"];
+            MenuItem cloneBase = scrollbox.children["item"];
             int yDelta = cloneBase.y;
 
             for (int n = 0; n < BaseGame.PropNames.Length; n++)
@@ -161,11 +161,11 @@ namespace ShuffleBowling.Menu
                 yDelta += clone.getHeight() + 12;
 
                 // add clone to the scrollbox
-                scollbox.children.Add(clone);
+                scrollbox.children.Add(clone);
             }
             
             // update scrollbox
-            scollbox.Prepare();
+            scrollbox.Prepare();
 
             // set the file name
             string file = EditorMenu.FileName;
