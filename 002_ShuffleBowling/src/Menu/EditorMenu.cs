@@ -39,7 +39,7 @@ namespace ShuffleBowling.Menu
         private EditorState State;
         private EditorGame _game;
         
-        // long delay for double tap detection
+        // start time for tap detection
         private long _touchStartTime;
         private Vector2 _touchStart;
         protected Noodles.Input.TouchDevice touchInput;
@@ -186,7 +186,7 @@ namespace ShuffleBowling.Menu
         // used to e-mail the exported level
         private EmailComposeTask emailTask;
 
-        // constructor, setup double-tap input, and set the state
+        // constructor, setup touch input
         public EditorMenu(BowlingMenuSystem parent) : base(parent)
         {
             // get game instance
@@ -269,7 +269,7 @@ namespace ShuffleBowling.Menu
 
             TouchCollection allTouches = touchInput.GetState();
 
-            // look for double tap to select object
+            // look for a tap to select object
             if (allTouches.Count() > 0)
             {
                 TouchLocation nextTouch = allTouches.Get(0);
@@ -546,7 +546,7 @@ namespace ShuffleBowling.Menu
                         ShowTooltip(BowlingShell.Text["EDITOR-XZ"]);
                         SetState(EditorState.MoveXZ);
                         break;
-                    // zoom mode
+                    // vertical move mode
                     case "move_y":
                         ShowTooltip(BowlingShell.Text["EDITOR-Y"]);
                         SetState(EditorState.MoveY);
