@@ -67,16 +67,16 @@ namespace ShuffleBowling.Menu
             MenuItem modeHeader = Items["selected_mode"];
             modeHeader.children["title"].text = BowlingShell.Text[key + "_title"];
             modeHeader.children["title"].Measure();
-            string sbrich = BowlingShell.Text[key + "_description"];
+            string description = BowlingShell.Text[key + "_description"];
             // The challenge description has three '%' placeholders, filled in order with the one-,
             // two- and three-star thresholds.
             if (mode == GameMode.Challenge)
             {
-                sbrich = BowlingShell.Substitute(sbrich, BowlingShell.GetParameterAsString("one_star_threshold"));
-                sbrich = BowlingShell.Substitute(sbrich, BowlingShell.GetParameterAsString("two_star_threshold"));
-                sbrich = BowlingShell.Substitute(sbrich, BowlingShell.GetParameterAsString("three_star_threshold"));
+                description = BowlingShell.Substitute(description, BowlingShell.GetParameterAsString("one_star_threshold"));
+                description = BowlingShell.Substitute(description, BowlingShell.GetParameterAsString("two_star_threshold"));
+                description = BowlingShell.Substitute(description, BowlingShell.GetParameterAsString("three_star_threshold"));
             }
-            modeHeader.children["description"].children[0].text = sbrich;
+            modeHeader.children["description"].children[0].text = description;
             modeHeader.children["description"].Prepare();
             modeHeader.Show(0);
         }
