@@ -15,11 +15,10 @@ namespace ShuffleBowling.Menu
 
         public static StoreData Load(Stream stream)
         {
-            XmlSerializer serialer = new XmlSerializer(typeof(StoreData));
+            XmlSerializer serializer = new XmlSerializer(typeof(StoreData));
             // Throws if the stream is not valid StoreData XML. Nothing catches it here, so callers
             // must.
-            StoreData items = (StoreData) serialer.Deserialize(stream);
-            return items;
+            return (StoreData) serializer.Deserialize(stream);
         }
 
         /// <summary>
