@@ -94,12 +94,12 @@ namespace ShuffleBowling.Menu
 			// Number of tiles that fit in one row. For example, a 480-wide box with 100-wide tiles
 			// gives 480 / 112 = 4.
 			int perrow = m_scrollbox.getWidth() / ( baseItem.width + MARGIN );	
-			for ( int c = 0; c < MARGIN; ++c )
+			for ( int c = 0; c < Game.PuzzleGame.LEVELS_PER_PAGE; ++c )
 			{
-				int challenge = page * MARGIN + c;
+				int challenge = page * Game.PuzzleGame.LEVELS_PER_PAGE + c;
 				
 				// Done with this page?
-				if ( challenge >= 6 * 6 )
+				if ( challenge >= Game.PuzzleGame.NUM_LEVELS )
 				{
 					// Stop after 36 challenges in total, even if this page has slots left.
 					break;
