@@ -153,9 +153,6 @@ namespace ShuffleBowling.Menu
 		private MenuItem AddConfigToList( MenuItem scrollbox, MenuItem baseItem, string name,
 			int index, int row, int col, bool isUnlocked )
 		{
-			// Cache
-			string str = name;
-			
 			// Clone item
 			BowlingMenuItem item = ( BowlingMenuItem )baseItem.Clone( this );
 			item.IntValue = index;
@@ -165,7 +162,7 @@ namespace ShuffleBowling.Menu
 
 			// Set name
 			item.children[ "text" ].text = name;
-			item.Tag = str;
+			item.Tag = name;
 
 			// Set color
 			MenuItem tile = item.children[ "tile" ];
