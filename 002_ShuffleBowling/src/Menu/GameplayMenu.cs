@@ -530,7 +530,7 @@ namespace ShuffleBowling.Menu
 		
 		public override bool HandleAction(MenuItem item, string action)
 		{
-			var menu = base.HandleAction(item, action);
+			var handled = base.HandleAction(item, action);
 			
 			switch (action)
 			{
@@ -585,7 +585,7 @@ namespace ShuffleBowling.Menu
 					break;
 			}
 			
-			return menu;
+			return handled;
 		}
 		
 		public void RefreshGame()

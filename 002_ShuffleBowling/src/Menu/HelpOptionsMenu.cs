@@ -50,7 +50,7 @@ namespace ShuffleBowling.Menu
 
 		public override bool HandleAction( MenuItem item, string action )
 		{
-			bool visible = base.HandleAction( item, action );
+			bool handled = base.HandleAction( item, action );
 			
 			switch ( action )
 			{
@@ -86,7 +86,7 @@ namespace ShuffleBowling.Menu
 				break;
 			}
 			
-			return visible;
+			return handled;
 		}
 	}
 

@@ -200,7 +200,7 @@ namespace ShuffleBowling.Menu
 	
 		public override bool HandleAction( MenuItem item, string action )
 		{
-			bool visible = base.HandleAction( item, action );
+			bool handled = base.HandleAction( item, action );
 			
 			switch ( action )
 			{
@@ -218,7 +218,7 @@ namespace ShuffleBowling.Menu
 				break;
 			}
 			
-			return visible;
+			return handled;
 		}
 		
 		private int m_page;
