@@ -225,9 +225,9 @@ namespace Noodles.FengShui {
             for (int i = 0; i < Items.Count; i++) {
                 MenuItem menuItem = Items[i];
                 if (menuItem.enabled && menuItem.visible && menuItem.alpha > 0) {
-                    MenuItem a = menuItem.HandleTouch(touch, 0, 0);
-                    if (a != null) {
-                        selectedItem = a;
+                    MenuItem hit = menuItem.HandleTouch(touch, 0, 0);
+                    if (hit != null) {
+                        selectedItem = hit;
                         break;
                     }
                 }
@@ -255,12 +255,12 @@ namespace Noodles.FengShui {
             if (touch.State == Noodles.Input.TouchState.Released && selectedItem != null) {
                 selectedItem.LostFocus();
                 if (selectedItem == initialSelection) {
-                    bool b = touchDragX >= SCROLL_AMT_THRESHOLD || touchDragY >= SCROLL_AMT_THRESHOLD;
-                    bool b2 = touchVelocityX > SCROLL_VELOCITY_THRESHOLD || touchVelocityY > SCROLL_VELOCITY_THRESHOLD;
+                    bool dragged = touchDragX >= SCROLL_AMT_THRESHOLD || touchDragY >= SCROLL_AMT_THRESHOLD;
+                    bool flicked = touchVelocityX > SCROLL_VELOCITY_THRESHOLD || touchVelocityY > SCROLL_VELOCITY_THRESHOLD;
                     if (HandleCurrentTouch) {
                         if (!selectedItem.isMoving && selectedItem.alpha > 0) {
                             if (!selectedItem.IsBusy()) {
-                                if (!selectedItem.HasScrollingParent() || (!b && !b2)) {
+                                if (!selectedItem.HasScrollingParent() || (!dragged && !flicked)) {
                                     handled = parent.actionHandler(this, selectedItem, selectedItem.actions_select);
                                     ItemWasActivated(selectedItem);
                                 }
