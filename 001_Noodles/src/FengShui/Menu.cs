@@ -44,7 +44,7 @@ namespace Noodles.FengShui {
         public int style;
         public long touchStartTime;
         public long touchDuration;
-        // visibility state of the touch
+        // a finger is down on the menu
         public bool isTouched;
         public bool visible;
         public MenuItemCollection Items;
@@ -281,7 +281,7 @@ namespace Noodles.FengShui {
 
         public virtual bool HandleAction(MenuItem item, string action) {
             // Each substring length equals its prefix length. "hideall x" does not match "hide ",
-            // because its sixth character is 'a'. Names that are not top-level items are ignored.
+            // because its fifth character is 'a'. Names that are not top-level items are ignored.
             if (action.StartsWith("show ")) {
                 string name = action.Substring(5);
                 Show(name);
