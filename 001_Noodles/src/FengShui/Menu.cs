@@ -283,16 +283,13 @@ namespace Noodles.FengShui {
             // Each substring length equals its prefix length. "hideall x" does not match "hide ",
             // because its fifth character is 'a'. Names that are not top-level items are ignored.
             if (action.StartsWith("show ")) {
-                string name = action.Substring(5);
-                Show(name);
+                Show(action.Substring(5));
                 return true;
             } else if (action.StartsWith("hide ")) {
-                string name2 = action.Substring(5);
-                Hide(name2);
+                Hide(action.Substring(5));
                 return true;
             } else if (action.StartsWith("hideall ")) {
-                string name3 = action.Substring(8);
-                HideChildren(name3);
+                HideChildren(action.Substring(8));
                 return true;
             }
             return false;
@@ -388,8 +385,7 @@ namespace Noodles.FengShui {
             // 200 * 128 / 255 = 100 in integer division. A negative item alpha counts as 0.
             int drawAlpha = alpha * Math.Max(item.alpha, 0) / 255;
             float drawScale = 1;
-            float itemRotation = item.rotation + item.rotation_dx;
-            float drawMatrixRotation = (float) itemRotation;
+            float drawMatrixRotation = item.rotation + item.rotation_dx;
 
             // With a rotated parent, the item's position is rotated in degrees around the parent's
             // centre. Example: parent 100x100, item at (100,50), rotation 90 gives offset (50,0),
@@ -398,7 +394,7 @@ namespace Noodles.FengShui {
                 float menuX = item.parent.getWidth() / 2;
                 float menuY = item.parent.getHeight() / 2;
                 float menuRotation = item.parent.rotation + item.parent.rotation_dx;
-                float menuRotationRadians = (float) (menuRotation * 2 * Math.PI / 360.0f);
+                float menuRotationRadians = menuRotation * 2 * Math.PI / 360.0f;
                 float x = item.x - menuX;
                 float y = item.y - menuY;
                 double theta = Math.Atan2(y, x);
@@ -414,13 +410,13 @@ namespace Noodles.FengShui {
             if ((item.alignment & Alignment.HCENTER) != 0) {
                 draw_x -= item.getWidth() / 2;
             } else if ((item.alignment & Alignment.RIGHT) != 0) {
-                draw_x -= item.getWidth() / 1;
+                draw_x -= item.getWidth();
             }
 
             if ((item.alignment & Alignment.VCENTER) != 0) {
                 draw_y -= item.getHeight() / 2;
             } else if ((item.alignment & Alignment.BOTTOM) != 0) {
-                draw_y -= item.getHeight() / 1;
+                draw_y -= item.getHeight();
             }
 
             Rectangle oldClip = graphics.GetClip();
@@ -558,7 +554,7 @@ namespace Noodles.FengShui {
             if (item.contentSizeWidth > item.placement_width) {
                 int sx = (int) (offset_x + 2);
                 int sy = (int) (offset_y + item.getHeight());
-                int ey = (int) (sy + 8);
+                int ey = sy + 8;
                 int ex = sx + item.getWidth() - 4;
                 int widthPixels = ex - sx;
                 int heightPixels = ey - sy;
@@ -588,7 +584,7 @@ namespace Noodles.FengShui {
             if (item.contentSizeHeight > item.placement_height) {
                 int sx = (int) (offset_x + item.getWidth());
                 int sy = (int) offset_y;
-                int ey = (int) (sy + item.getHeight());
+                int ey = sy + item.getHeight();
                 int ex = sx + 8;
                 int widthPixels = ex - sx;
                 int heightPixels = ey - sy;
