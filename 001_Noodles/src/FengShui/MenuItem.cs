@@ -662,10 +662,10 @@ namespace Noodles.FengShui
                 else if ((child.alignment & Alignment.BOTTOM) != 0)
                     y1 = y1 - child.getHeight();
             
-                bool mask = ((child.anchor & Menu.ANCHOR_RIGHT) != 0);
-                bool mask2 = ((child.anchor & Menu.ANCHOR_BOTTOM) != 0);
+                bool anchoredRight = ((child.anchor & Menu.ANCHOR_RIGHT) != 0);
+                bool anchoredBottom = ((child.anchor & Menu.ANCHOR_BOTTOM) != 0);
 
-                if (mask || mask2) 
+                if (anchoredRight || anchoredBottom) 
                     continue;
 
                 x = Math.Min(x1, x);
@@ -1646,8 +1646,8 @@ namespace Noodles.FengShui
 
             float px;
 
-            bool rotation = parent != null && (parent.rotation + parent.rotation_dx) != 0f;
-            if (rotation)
+            bool rotated = parent != null && (parent.rotation + parent.rotation_dx) != 0f;
+            if (rotated)
             {
                 // When the parent is rotated, the item's x/y is rotated around the parent's
                 // half-size point before the hit test.
@@ -1722,8 +1722,8 @@ namespace Noodles.FengShui
 
             float px, py;
 
-            bool rotation = parent != null && (parent.rotation + parent.rotation_dx) != 0f;
-            if (rotation)
+            bool rotated = parent != null && (parent.rotation + parent.rotation_dx) != 0f;
+            if (rotated)
             {
                 int w = parent.getWidth() / 2;
                 int h = parent.getHeight() / 2;
