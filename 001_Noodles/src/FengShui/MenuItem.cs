@@ -1423,9 +1423,9 @@ namespace Noodles.FengShui
                                         // slowly, speeds up and slows down again. At perc 0.5 the
                                         // item is half way.
                                         float eased_perc = Math.Lerp(
-                                             -(float)Math.PI / 2f,
-                                             (float)Math.PI / 2f, perc);
-                                        float durv = (float)(0.5f * Math.Sin(eased_perc) + 0.5f);
+                                             -Math.PI / 2f,
+                                             Math.PI / 2f, perc);
+                                        float durv = 0.5f * Math.Sin(eased_perc) + 0.5f;
                                         t = distance * durv;
                                     }
                                     break;
@@ -1434,9 +1434,9 @@ namespace Noodles.FengShui
                                         // sin(-PI/2..0) + 1 runs 0..1 and is slow at first and
                                         // fast at the end. At perc 0.5 it has covered about 29% of
                                         // the distance. Out transitions use this curve.
-                                        float eased_perc = Math.Lerp(-(float)Math.PI / 2f, 0, perc);
+                                        float eased_perc = Math.Lerp(-Math.PI / 2f, 0, perc);
 
-                                        float durv = (float)(Math.Sin(eased_perc) + 1f);
+                                        float durv = Math.Sin(eased_perc) + 1f;
                                         t = distance * durv;
                                     }
                                     break;
@@ -1445,8 +1445,8 @@ namespace Noodles.FengShui
                                         // sin(0..PI/2) is fast at first and slow at the end. At
                                         // perc 0.5 it has covered about 71%. In transitions use
                                         // this curve.
-                                        float eased_perc = Math.Lerp(0, (float)Math.PI / 2f, perc);
-                                        float durv = (float)Math.Sin(eased_perc);
+                                        float eased_perc = Math.Lerp(0, Math.PI / 2f, perc);
+                                        float durv = Math.Sin(eased_perc);
                                         t = distance * durv;
                                     }
                                     break;
@@ -1457,12 +1457,12 @@ namespace Noodles.FengShui
                                         // peak at perc 0.35. It then covers the whole distance
                                         // linearly in the last 30%. With distance 200 and
                                         // bounce_amt 20 it first pulls back 40 px.
-                                        float boundary = (1f / 1f) * .7f;
+                                        float boundary = .7f;
 
                                         if (perc < boundary)
                                         {
-                                            float bounce_perc = Math.Lerp(0, (float)Math.PI, perc / boundary);
-                                            float bounce_amt = (float)(Math.Sin(bounce_perc) * this.bounce_amt / 100);
+                                            float bounce_perc = Math.Lerp(0, Math.PI, perc / boundary);
+                                            float bounce_amt = Math.Sin(bounce_perc) * this.bounce_amt / 100;
                                             t = distance * -bounce_amt;
                                         }
                                         else
@@ -1488,8 +1488,8 @@ namespace Noodles.FengShui
                                         {
                                             perc -= boundary;
                                             boundary = 1f - boundary;
-                                            float bounce_perc = Math.Lerp(0f, (float)Math.PI, perc / boundary);
-                                            float bounce_amt = (float)(Math.Sin(bounce_perc) * this.bounce_amt / 100);
+                                            float bounce_perc = Math.Lerp(0f, Math.PI, perc / boundary);
+                                            float bounce_amt = Math.Sin(bounce_perc) * this.bounce_amt / 100;
                                             t = distance + (distance * bounce_amt);
                                         }
                                     }
@@ -1505,7 +1505,7 @@ namespace Noodles.FengShui
                                 // The result puts the drawn position at trans_start_x +
                                 // t*cos(angle).
                                 dx = 0;
-                                dx = trans_start_x - getX() + (int)(t * (float)Math.Cos((float)angle));
+                                dx = trans_start_x - getX() + (int)(t * Math.Cos(angle));
                             }
 
                             if (trans_end_y != trans_start_y)
@@ -1513,7 +1513,7 @@ namespace Noodles.FengShui
                                 dy = 0;
                                 // The sine is negated because MeasureAngle flips the Y axis to
                                 // point up, while screen Y grows downwards.
-                                dy = trans_start_y - getY() + (int)(-(t * (float)Math.Sin(angle)));
+                                dy = trans_start_y - getY() + (int)(-(t * Math.Sin(angle)));
                             }
                         }
                         else
