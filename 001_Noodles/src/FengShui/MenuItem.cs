@@ -586,6 +586,7 @@ namespace Noodles.FengShui
                 contentSizeHeight = image.GetHeight();
             }
 
+            // A frame of a packed image overrides the image size.
             if (pack != null)
             {
                 contentSizeWidth = (int)pack.GetFrameWidth();
@@ -599,6 +600,10 @@ namespace Noodles.FengShui
 
                 if (type == MenuItemType.TYPE_WRAPPED_TEXT)
                 {
+                    // Wrapped text gets the width of the parent, or of this item when top-level,
+                    // reduced by the start position. When the parent is 480 wide, a LEFT item at x 40
+                    // wraps at 440. An HCENTER item at x 200 also wraps at 440, because 240 - 200 is
+                    // taken off.
                     WrapWidth = (parent != null) ? parent.getWidth() : getWidth();
 
                     if ((this.alignment & Alignment.LEFT) != 0)
@@ -1712,7 +1717,6 @@ namespace Noodles.FengShui
                 return null;
 
             float point_x = touch.X;
-            // A frame of a packed image overrides the image size.
             float point_y = touch.Y;
 
             // offset_x and offset_y carry the parent's drawn corner plus its scroll offset, so
@@ -1728,10 +1732,6 @@ namespace Noodles.FengShui
                 int w = parent.getWidth() / 2;
                 int h = parent.getHeight() / 2;
                 px = parent.rotation + (parent.rotation_dx / 360f);
-                // Wrapped text gets the width of the parent, or of this item when top-level,
-                // reduced by the start position. When the parent is 480 wide, a LEFT item at x 40
-                // wraps at 440. An HCENTER item at x 200 also wraps at 440, because 240 - 200 is
-                // taken off.
                 float ang = Noodles.Math.ToRadians(px);
 
                 // translate points relative to center of image
