@@ -528,8 +528,7 @@ namespace Noodles.FengShui
             {
                 // "set options" loads "options" now and starts the transition to it.
                 string menuname = action.Substring(4);
-                Menu m = Load(menuname);
-                set(m);
+                set(Load(menuname));
                 return true;
             }
             else if (action.StartsWith("toggle "))
