@@ -282,16 +282,16 @@ namespace Noodles.FengShui
                 //Unloads all assets that were loaded from the parent menu(s)
                 for (int i = 0; i < menu.localAssets.Keys().Count(); i++)
                 {
-                    string n = menu.localAssets.Keys()[i];
+                    string assetName = menu.localAssets.Keys()[i];
                     // The menu coming next is already off the stack, so it is checked first.
-                    bool found = nextMenu != null && nextMenu != menu && nextMenu.localAssets.ContainsKey(n);
+                    bool found = nextMenu != null && nextMenu != menu && nextMenu.localAssets.ContainsKey(assetName);
                     for (int j = 0; j < previousMenus.Count(); j++)
                     {
                         Menu m = previousMenus[j];
                         // The menu itself is skipped because set() pushes the outgoing menu onto
                         // previousMenus before Process unloads it. An asset still listed by any
                         // other kept menu stays loaded.
-                        if (!m.Equals(menu) && m.localAssets.ContainsKey(n))
+                        if (!m.Equals(menu) && m.localAssets.ContainsKey(assetName))
                         {
                             found = true;
                             break;
@@ -299,7 +299,7 @@ namespace Noodles.FengShui
                     }
                     if (!found)
                     {
-                        ContentManager.Unload(AssetPath + n);
+                        ContentManager.Unload(AssetPath + assetName);
                     }
                 }
 
