@@ -21,13 +21,13 @@ namespace Noodles.N3D
             // this is a separate loop to allow actors to see predecessors 'old-state' when returning matricies
             for (int i = 0; i < ActorDrawList.Count; i++)
             {
-                N3DActorObject actor = (N3DActorObject)ActorDrawList[i];
+                N3DActorObject actor = ActorDrawList[i];
                 actor.PreUpdate(gameTime);
             }
             // Only root actors get PreUpdate and Update here.
             for (int i = 0; i < ActorDrawList.Count; i++)
             {
-                N3DActorObject actor = (N3DActorObject)ActorDrawList[i];
+                N3DActorObject actor = ActorDrawList[i];
                 actor.Update(gameTime);
             }
         }
@@ -40,7 +40,7 @@ namespace Noodles.N3D
         {
             for (int i = 0; i < parent.m_childenList.Count; i++)
             {
-                N3DActorObject actor = (N3DActorObject)parent.m_childenList[i];
+                N3DActorObject actor = parent.m_childenList[i];
                 actor.Render(gameTime);
                 if (actor.m_childenList.Count != 0)
                 {
@@ -53,7 +53,7 @@ namespace Noodles.N3D
         {
             for (int i = 0; i < parent.m_childenList.Count; i++)
             {
-                N3DActorObject actor = (N3DActorObject)parent.m_childenList[i];
+                N3DActorObject actor = parent.m_childenList[i];
                 actor.RenderTranslucent(gameTime);
                 if (actor.m_childenList.Count != 0)
                 {
@@ -71,7 +71,7 @@ namespace Noodles.N3D
         {
             for (int i = 0; i < ActorDrawList.Count; i++)
             {
-                N3DActorObject actor = (N3DActorObject)ActorDrawList[i];
+                N3DActorObject actor = ActorDrawList[i];
                 if (actor.m_alpha != 1)
                 {
                     Vector3 actorPosition = new Vector3();
@@ -123,7 +123,7 @@ namespace Noodles.N3D
         {
             for (int i = 0; i < ActorDrawList.Count; i++)
             {
-                N3DActorObject actor = (N3DActorObject)ActorDrawList[i];
+                N3DActorObject actor = ActorDrawList[i];
                 if (!actor.Hidden)
                 {
                     actor.Render(gameTime);
@@ -140,7 +140,7 @@ namespace Noodles.N3D
             for (int i = 0; i < ActorDrawList.Count; i++)
             {
 
-                N3DActorObject actor = (N3DActorObject)ActorDrawList[i];
+                N3DActorObject actor = ActorDrawList[i];
                 if (!actor.Hidden)
                 {
                     actor.RenderTranslucent(gameTime);
@@ -159,7 +159,7 @@ namespace Noodles.N3D
         {
             for (int i = 0; i < ActorDrawList.Count; i++)
             {
-                N3DActorObject actor = (N3DActorObject)ActorDrawList[i];
+                N3DActorObject actor = ActorDrawList[i];
                 if (name.CompareTo(actor.ActorName) == 0)
                 {
                     return actor;
@@ -176,7 +176,7 @@ namespace Noodles.N3D
         {
             for (int i = 0; i < ActorDrawList.Count; i++)
             {
-                N3DActorObject actor = (N3DActorObject)ActorDrawList[i];
+                N3DActorObject actor = ActorDrawList[i];
                 if (name.CompareTo(actor.ActorName) == 0)
                 {
                     ActorList.Remove(actor);

@@ -135,7 +135,7 @@ namespace Noodles.N3D
 
             for (int i = 0; i < m_childenList.Count; i++)
             {
-                N3DActorObject child = (N3DActorObject)m_childenList[i];
+                N3DActorObject child = m_childenList[i];
                 child.SetUpdateTransforms();
             }
         }
@@ -465,13 +465,13 @@ namespace Noodles.N3D
                     // -1 means the node name was not resolved, so the node matrix is skipped.
                     if (m_parentNodeIndex != -1)
                     {
-                        parentMat = (Matrix)m_parent.GetNodeMatrix(m_parentNodeIndex);
+                        parentMat = m_parent.GetNodeMatrix(m_parentNodeIndex);
                         TransformMatrix = Matrix.Multiply(TransformMatrix, parentMat);
                     }
 
                     // Recurses up the chain, so a dirty parent is rebuilt before the child uses
                     // it.
-                    parentMat = (Matrix)m_parent.GetTransform();
+                    parentMat = m_parent.GetTransform();
                     TransformMatrix = Matrix.Multiply(TransformMatrix, parentMat);
                     TransformMatrix = Matrix.Multiply(TransformMatrix, BaseMatrix);
                     UpdateTransform = false;
