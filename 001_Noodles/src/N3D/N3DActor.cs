@@ -7,7 +7,7 @@ namespace Noodles.N3D
     /// <summary>
     /// Static scene registry. ActorList holds every constructed actor. ActorDrawList holds only
     /// root actors, which are updated, sorted and drawn directly. Children are reached only through
-    /// their parent's m_childenList.
+    /// their parent's m_childrenList.
     /// </summary>
     public class N3DActor
     {
@@ -38,11 +38,11 @@ namespace Noodles.N3D
         /// </summary>
         public static void RenderChildren(N3DActorObject parent, GameTime gameTime)
         {
-            for (int i = 0; i < parent.m_childenList.Count; i++)
+            for (int i = 0; i < parent.m_childrenList.Count; i++)
             {
-                N3DActorObject actor = parent.m_childenList[i];
+                N3DActorObject actor = parent.m_childrenList[i];
                 actor.Render(gameTime);
-                if (actor.m_childenList.Count != 0)
+                if (actor.m_childrenList.Count != 0)
                 {
                     RenderChildren(actor, gameTime);
                 }
@@ -51,11 +51,11 @@ namespace Noodles.N3D
 
         public static void RenderTranslucentChildren(N3DActorObject parent, GameTime gameTime)
         {
-            for (int i = 0; i < parent.m_childenList.Count; i++)
+            for (int i = 0; i < parent.m_childrenList.Count; i++)
             {
-                N3DActorObject actor = parent.m_childenList[i];
+                N3DActorObject actor = parent.m_childrenList[i];
                 actor.RenderTranslucent(gameTime);
-                if (actor.m_childenList.Count != 0)
+                if (actor.m_childrenList.Count != 0)
                 {
                     RenderTranslucentChildren(actor, gameTime);
                 }
@@ -112,7 +112,7 @@ namespace Noodles.N3D
             if (!actor.Hidden)
             {
                 actor.Render(gameTime);
-                if (actor.m_childenList.Count != 0)
+                if (actor.m_childrenList.Count != 0)
                 {
                     RenderChildren(actor, gameTime);
                 }
@@ -127,7 +127,7 @@ namespace Noodles.N3D
                 if (!actor.Hidden)
                 {
                     actor.Render(gameTime);
-                    if (actor.m_childenList.Count != 0)
+                    if (actor.m_childrenList.Count != 0)
                     {
                         RenderChildren(actor, gameTime);
                     }
@@ -144,7 +144,7 @@ namespace Noodles.N3D
                 if (!actor.Hidden)
                 {
                     actor.RenderTranslucent(gameTime);
-                    if (actor.m_childenList.Count != 0)
+                    if (actor.m_childrenList.Count != 0)
                     {
                         RenderTranslucentChildren(actor, gameTime);
                     }
@@ -187,7 +187,7 @@ namespace Noodles.N3D
                     }
                     else
                     {
-                        actor.m_parent.m_childenList.Remove(actor);
+                        actor.m_parent.m_childrenList.Remove(actor);
                         return;
                     }
                 }
@@ -208,7 +208,7 @@ namespace Noodles.N3D
             }
             else
             {
-                actor.m_parent.m_childenList.Remove(actor);
+                actor.m_parent.m_childrenList.Remove(actor);
             }
         }
     }

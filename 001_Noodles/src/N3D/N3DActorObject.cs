@@ -12,7 +12,7 @@ namespace Noodles.N3D
     public class N3DActorObject
     {
         internal N3DActorObject m_parent;
-        internal List<N3DActorObject> m_childenList = new List<N3DActorObject>();
+        internal List<N3DActorObject> m_childrenList = new List<N3DActorObject>();
         /// <summary>
         /// Parent model node this actor follows. At -1 only the parent's overall transform applies.
         /// </summary>
@@ -71,7 +71,7 @@ namespace Noodles.N3D
             }
             else
             {
-                m_parent.m_childenList.Remove(this);
+                m_parent.m_childrenList.Remove(this);
             }
         }
         #endregion
@@ -92,7 +92,7 @@ namespace Noodles.N3D
             m_parent = parent;
             if (parent != null)
             {
-                m_parent.m_childenList.Add(this);
+                m_parent.m_childrenList.Add(this);
                 m_parentNodeIndex = m_parent.Model.GetNodeIndex(nodeName);
             }
             else
@@ -112,7 +112,7 @@ namespace Noodles.N3D
             m_parent = parent;
             if (parent != null)
             {
-                m_parent.m_childenList.Add(this);
+                m_parent.m_childrenList.Add(this);
                 m_parentNodeIndex = m_parent.Model.GetNodeIndex(nodeName);
             }
             else
@@ -133,9 +133,9 @@ namespace Noodles.N3D
         {
             UpdateTransform = true;
 
-            for (int i = 0; i < m_childenList.Count; i++)
+            for (int i = 0; i < m_childrenList.Count; i++)
             {
-                N3DActorObject child = m_childenList[i];
+                N3DActorObject child = m_childrenList[i];
                 child.SetUpdateTransforms();
             }
         }
@@ -266,9 +266,9 @@ namespace Noodles.N3D
             {
                 Model.SetFrame(frame);
             }
-            for (int i = 0; i < m_childenList.Count; i++)
+            for (int i = 0; i < m_childrenList.Count; i++)
             {
-                m_childenList[i].SetUpdateTransforms();
+                m_childrenList[i].SetUpdateTransforms();
             }
         }
 
