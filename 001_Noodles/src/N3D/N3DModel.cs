@@ -233,7 +233,7 @@ namespace Noodles.N3D {
           beff.DiffuseColor = new Microsoft.Xna.Framework.Vector3(pMaterial[i].pfMatDiffuse.R, pMaterial[i].pfMatDiffuse.G, pMaterial[i].pfMatDiffuse.B);
           beff.SpecularColor = new Microsoft.Xna.Framework.Vector3(pMaterial[i].pfMatSpecular.R, pMaterial[i].pfMatSpecular.G, pMaterial[i].pfMatSpecular.B);
           // Shininess is scaled by 127, so 0.5 gives a specular power of 63.5.
-          beff.SpecularPower = (float)(pMaterial[i].fMatShininess * 127);
+          beff.SpecularPower = pMaterial[i].fMatShininess * 127;
         }
 
         // Blending Material Setup
@@ -893,7 +893,6 @@ namespace Noodles.N3D {
     /// exact float frame. InitImpl must have run, because the caches are allocated there.
     /// </summary>
     public void GetWorldMatrix(ref Matrix mOut, int nIdx) {
-      N3DNode node = pNode[nIdx];
       if (fFrame == 0.0f) {
         mOut = pWmZeroCache[nIdx];
         return;
@@ -1364,16 +1363,16 @@ namespace Noodles.N3D {
 
       for(j = 0; j < currMesh.nNumFaces * 3; j += 3) {
         if(face == N3DModelFace.FRONT) {
-          indiceList[currIndexAdd] = ((int)(currMesh.sFaces.pUShort[j])) + offset;
-          indiceList[currIndexAdd + 1] = ((int)(currMesh.sFaces.pUShort[j + 1])) + offset;
-          indiceList[currIndexAdd + 2] = ((int)(currMesh.sFaces.pUShort[j + 2])) + offset;
+          indiceList[currIndexAdd] = currMesh.sFaces.pUShort[j] + offset;
+          indiceList[currIndexAdd + 1] = currMesh.sFaces.pUShort[j + 1] + offset;
+          indiceList[currIndexAdd + 2] = currMesh.sFaces.pUShort[j + 2] + offset;
           currIndexAdd += 3;
         }
         else {
           // Non-front faces swap the first and third index, which reverses the winding.
-          indiceList[currIndexAdd] = ((int)(currMesh.sFaces.pUShort[j + 2])) + offset;
-          indiceList[currIndexAdd + 1] = ((int)(currMesh.sFaces.pUShort[j + 1])) + offset;
-          indiceList[currIndexAdd + 2] = ((int)(currMesh.sFaces.pUShort[j])) + offset;
+          indiceList[currIndexAdd] = currMesh.sFaces.pUShort[j + 2] + offset;
+          indiceList[currIndexAdd + 1] = currMesh.sFaces.pUShort[j + 1] + offset;
+          indiceList[currIndexAdd + 2] = currMesh.sFaces.pUShort[j] + offset;
           currIndexAdd += 3;
         }
       }
@@ -1392,7 +1391,7 @@ namespace Noodles.N3D {
 
           // move the indexes pointing to verts after numbefore out of the way by one, ie 13 becomes 12
           // because there is going to be one less vert, so the rest has to move down
-          MoveAllIndexesDownByOne(indiceList, (int)numBefore);
+          MoveAllIndexesDownByOne(indiceList, numBefore);
 
           // then go through deleting the repeat vert at numbefore, by shifting all the
           // verts after numbefore forward one, thereby making the vert at numbefore the
@@ -1454,15 +1453,15 @@ namespace Noodles.N3D {
 
         for(j = 0; j < pMesh[i].nNumFaces * 3; j += 3) {
           if(face == N3DModelFace.FRONT) {
-            indiceList[currIndexAdd] = ((int)(pMesh[i].sFaces.pUShort[j])) + offset;
-            indiceList[currIndexAdd + 1] = ((int)(pMesh[i].sFaces.pUShort[j + 1])) + offset;
-            indiceList[currIndexAdd + 2] = ((int)(pMesh[i].sFaces.pUShort[j + 2])) + offset;
+            indiceList[currIndexAdd] = pMesh[i].sFaces.pUShort[j] + offset;
+            indiceList[currIndexAdd + 1] = pMesh[i].sFaces.pUShort[j + 1] + offset;
+            indiceList[currIndexAdd + 2] = pMesh[i].sFaces.pUShort[j + 2] + offset;
             currIndexAdd += 3;
           }
           else {
-            indiceList[currIndexAdd] = ((int)(pMesh[i].sFaces.pUShort[j + 2])) + offset;
-            indiceList[currIndexAdd + 1] = ((int)(pMesh[i].sFaces.pUShort[j + 1])) + offset;
-            indiceList[currIndexAdd + 2] = ((int)(pMesh[i].sFaces.pUShort[j])) + offset;
+            indiceList[currIndexAdd] = pMesh[i].sFaces.pUShort[j + 2] + offset;
+            indiceList[currIndexAdd + 1] = pMesh[i].sFaces.pUShort[j + 1] + offset;
+            indiceList[currIndexAdd + 2] = pMesh[i].sFaces.pUShort[j] + offset;
             currIndexAdd += 3;
           }
         }
@@ -1486,7 +1485,7 @@ namespace Noodles.N3D {
 
           // move the indexes pointing to verts after numbefore out of the way by one, ie 13 becomes 12
           // because there is going to be one less vert, so the rest has to move down
-          MoveAllIndexesDownByOne(indiceList, (int)numBefore);
+          MoveAllIndexesDownByOne(indiceList, numBefore);
 
           // then go through deleting the repeat vert at numbefore, by shifting all the
           // verts after numbefore forward one, thereby making the vert at numbefore the
