@@ -893,16 +893,16 @@ namespace Noodles.N3D
 
 				Vector3 vLightDir = new Vector3();
 				Vector3 vLightPos = new Vector3();
-				Color ambient = new Color();
+				Color color = new Color();
 
 				lightModel.GetLight(ref vLightPos, ref vLightDir, i);
 
-				ambient.R = light.pfColor.R;
-				ambient.G = light.pfColor.G;
-				ambient.B = light.pfColor.B;
-				ambient.Alpha = 1;
+				color.R = light.pfColor.R;
+				color.G = light.pfColor.G;
+				color.B = light.pfColor.B;
+				color.Alpha = 1;
 
-				Lights[i] = new N3DLight((N3DLightType)light.eType, ambient, vLightDir, vLightPos);
+				Lights[i] = new N3DLight(light.eType, color, vLightDir, vLightPos);
 				Lights[i].m_constantAttenuation = light.fConstantAttenuation;
 				Lights[i].m_linearAttenuation = light.fLinearAttenuation;
 				Lights[i].m_quadraticAttenuation = light.fQuadraticAttenuation;
