@@ -494,8 +494,7 @@ namespace Noodles.N3D
 					}
 					// Draws nNumFaces triangles from a triangle list indexed over the first
 					// nNumVertex vertices.
-					Effect effect = pMtrl.pEffect;
-					foreach (EffectPass pass in effect.CurrentTechnique.Passes)
+					foreach (EffectPass pass in pMtrl.pEffect.CurrentTechnique.Passes)
 					{
 						pass.Apply();
 
@@ -541,8 +540,7 @@ namespace Noodles.N3D
 						Z = diffuseColor.B
 					};
 
-					Effect effect = pModel.dualTextureEffect;
-					foreach (EffectPass pass in effect.CurrentTechnique.Passes)
+					foreach (EffectPass pass in pModel.dualTextureEffect.CurrentTechnique.Passes)
 					{
 						pass.Apply();
 
