@@ -452,7 +452,7 @@ namespace ShuffleBowling.Game
             switch (this.State)
             {
                 case GameState.Ready:
-                    if (touchState.Count() > 0 && touchState.Get(0).State == Noodles.Input.TouchState.JustPressed)
+                    if (touchState.Count() > 0 && touchState.Get(0).State == TouchState.Pressed)
                     {
                         NextState = GameState.Aiming;
                     }
@@ -467,7 +467,7 @@ namespace ShuffleBowling.Game
                     }
                     break;
                 case GameState.PhysicsSimulation:
-                    if (touchState.Count() > 0 && touchState.Get(0).State == Noodles.Input.TouchState.JustPressed)
+                    if (touchState.Count() > 0 && touchState.Get(0).State == TouchState.Pressed)
                     {
                         // A tap during simulation skips ahead in the shot.
                         this.Skip();
@@ -475,7 +475,7 @@ namespace ShuffleBowling.Game
                     break;
                 case GameState.Replay:
                     Replay.ReplayState rState = this.m_replay.State;
-                    if (rState == Replay.ReplayState.Playing && touchState.Count() > 0 && touchState.Get(0).State == Noodles.Input.TouchState.JustPressed)
+                    if (rState == Replay.ReplayState.Playing && touchState.Count() > 0 && touchState.Get(0).State == TouchState.Pressed)
                     {
                         this.m_replay.Stop();
                     }
@@ -485,7 +485,7 @@ namespace ShuffleBowling.Game
                     {
                         switch (touchState.Get(0).State)
                         {
-                            case Noodles.Input.TouchState.JustPressed:
+                            case TouchState.Pressed:
                                 // A tap ends the current puck's focus time early.
                                 this.m_focusTime = 0;
                                 break;

@@ -435,7 +435,7 @@ namespace ShuffleBowling.Game
                 case GameState.PhysicsSimulation:
                     // A tap during simulation skips the rest of the shot.
                     if (touches.Count() > 0 &&
-                        touches.Get(0).State == TouchState.TouchBegin)
+                        touches.Get(0).State == TouchState.Pressed)
                         Skip();
                     break;
                 case GameState.Replay:
@@ -444,11 +444,11 @@ namespace ShuffleBowling.Game
                     if (replayState != Replay.ReplayState.Playing)
                         return;
                     if (touches.Count() > 0 &&
-                        touches.Get(0).State == TouchState.TouchBegin)
+                        touches.Get(0).State == TouchState.Pressed)
                         m_replay.Stop();
                     break;
                 case GameState.Scoring:
-                    if (touches.Count() > 0 && touches.Get(0).State == TouchState.TouchBegin)
+                    if (touches.Count() > 0 && touches.Get(0).State == TouchState.Pressed)
                         m_focusTime = 0;
                     break;
             }
