@@ -63,10 +63,7 @@ namespace ShuffleBowling.Game {
 		/// Selects the first prop whose transformed bounding box is hit by the
 		/// ray through the given point on screen.
 		/// </summary>
-		public Prop SelectProp ( float screen_x, float screen_y ) {
-			float screenX = (float)screen_x;
-			float screenY = (float)screen_y;
-
+		public Prop SelectProp ( float screenX, float screenY ) {
 			var ray = Noodles.N3D.Renderer.GetRay( new Vector2() { X = screenX, Y = screenY } );
 
 			Prop nearest = null;

@@ -474,8 +474,7 @@ namespace ShuffleBowling.Game
                     }
                     break;
                 case GameState.Replay:
-                    Replay.ReplayState rState = this.m_replay.State;
-                    if (rState == Replay.ReplayState.Playing && touchState.Count() > 0 && touchState.Get(0).State == TouchState.Pressed)
+                    if (this.m_replay.State == Replay.ReplayState.Playing && touchState.Count() > 0 && touchState.Get(0).State == TouchState.Pressed)
                     {
                         this.m_replay.Stop();
                     }

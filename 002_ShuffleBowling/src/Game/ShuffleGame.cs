@@ -258,7 +258,7 @@ namespace ShuffleBowling.Game
             // Milliseconds truncated to int; the scoring countdown uses this whole-millisecond
             // value.
             int ms = (int)gameTime.ElapsedGameTime();
-            float elapsedTime = (float)ms / 1000.0f;
+            float elapsedTime = ms / 1000.0f;
 
             base.OnUpdate(gameTime);
 
@@ -440,8 +440,7 @@ namespace ShuffleBowling.Game
                     break;
                 case GameState.Replay:
                     // Player can stop the replay.
-                    Replay.ReplayState replayState = m_replay.State;
-                    if (replayState != Replay.ReplayState.Playing)
+                    if (m_replay.State != Replay.ReplayState.Playing)
                         return;
                     if (touches.Count() > 0 &&
                         touches.Get(0).State == TouchState.Pressed)
