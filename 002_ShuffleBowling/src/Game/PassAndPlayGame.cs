@@ -47,7 +47,7 @@ namespace ShuffleBowling.Game
           
             // Fixed step of 1/150 second; with at most six steps per frame the simulation covers
             // up to 0.04 seconds per frame and falls behind slower frames.
-            this.Space.TimeStepSettings.TimeStepDuration = 0.00666666666666667f;
+            this.Space.TimeStepSettings.TimeStepDuration = 1f / 150f;
             this.Space.TimeStepSettings.MaximumTimeStepsPerFrame = 6;
             this.Pucks = new List<Puck>();
             this.m_replay = new Replay();
@@ -114,7 +114,7 @@ namespace ShuffleBowling.Game
         protected override void OnPuckFlicked()
         {
             // 1200 ms of settled time is required before a shot is scored as finished.
-            this.m_actionTimeout = 300 * 4;
+            this.m_actionTimeout = 1200;
             this.CurrentCamera.Attach(this.ActivePuck);
             this.m_replay.BeginRecord();
             this.NextState = GameState.PhysicsSimulation;

@@ -50,7 +50,7 @@ namespace ShuffleBowling.Game
 
             // A fixed step of 1/150 s with at most 6 steps per frame lets the physics cover up to
             // 0.04 s of game time per frame.
-            Space.TimeStepSettings.TimeStepDuration = 0.0066666667f;
+            Space.TimeStepSettings.TimeStepDuration = 1.0f / 150.0f;
             Space.TimeStepSettings.MaximumTimeStepsPerFrame = 6;
 
             Pucks = new Noodles.Collections.List<Puck>();
