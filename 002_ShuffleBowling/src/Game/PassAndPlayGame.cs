@@ -56,7 +56,7 @@ namespace ShuffleBowling.Game
             this.SetTableFriction(0.80f, 0.82f);
 
             // initialize scores
-            this.m_scores = new int[2];
+            this.m_scores = new int[NUM_PLAYERS];
         }
         public override void NewGame()
         {
@@ -67,7 +67,7 @@ namespace ShuffleBowling.Game
         {
             // Save and load use the same "score0"/"score1", "round" and "player" keys; a missing
             // key or non-integer value makes load throw.
-            for (int i = 0; i < 2; i++)
+            for (int i = 0; i < NUM_PLAYERS; i++)
             {
                 settings.Add("score" + i, m_scores[i].ToString());
             }
@@ -76,7 +76,7 @@ namespace ShuffleBowling.Game
         }
         protected override void OnLoadState(Dictionary<string, string> settings)
         {
-            for (int i = 0; i < 2; i++)
+            for (int i = 0; i < NUM_PLAYERS; i++)
             {
                 this.m_scores[i] = int.Parse(settings["score" + i]);
             }
@@ -141,7 +141,7 @@ namespace ShuffleBowling.Game
             else
             {
                 this.Player += 1;
-                if (this.Player >= 2)
+                if (this.Player >= NUM_PLAYERS)
                 {
                     this.Player = 0;
                 }
@@ -169,7 +169,7 @@ namespace ShuffleBowling.Game
             this.Player = 0;
             this.Round = 1;
             this.m_roundScore = 0;
-            for (int i = 0; i < 2; i++)
+            for (int i = 0; i < NUM_PLAYERS; i++)
             {
                 m_scores[i] = 0;
             }
@@ -301,7 +301,7 @@ namespace ShuffleBowling.Game
                             {
                                 // update total score and switch to opposing player
                                 this.m_scores[this.m_scoringPlayer] += this.m_roundScore;
-                                int score = 0, nPlayers = 2;
+                                int score = 0, nPlayers = NUM_PLAYERS;
                                 for (int i = 0; i < nPlayers; i++)
                                 {
                                     // Only the higher of the two totals is tested, so the game
