@@ -103,7 +103,7 @@ namespace ShuffleBowling.Game
 			// vertically on the table surface.
 			float initialPinY = this.TableSurfaceY + ( Pins[0].Height / 2.0f);
 			
-			for(int x = 0; x < NUM_FRAMES; x++)
+			for(int x = 0; x < 10; x++)
 			{
 				// Locator nodes are named from one upward ("pin1" to "pin10"), while pin indices
 				// start at zero.
@@ -114,7 +114,7 @@ namespace ShuffleBowling.Game
 		}
 		public override void NewGame()
 		{
-			for(int x = 0; x < NUM_FRAMES; x++)
+			for(int x = 0; x < 10; x++)
 			{
 				Pin pin = new Pin("pin", BaseGame.Models["pin"], Vector3.Zero);
 				pin.Parent = this;
@@ -290,12 +290,11 @@ namespace ShuffleBowling.Game
 			//count turkeys too
 			BowlingFrame lastFrame = Frames[Frames.Count()-1];
 			// Strikes thrown on the bonus balls of the last frame are counted on top of its
-			// IsStrike flag. A pin count of NUM_FRAMES means all ten pins, because the pin count
-			// also equals NUM_FRAMES. Only a ball on a fresh rack, after a strike or a spare, is a
+			// IsStrike flag. Only a ball on a fresh rack, after a strike or a spare, is a
 			// strike; ten pins after a miss make a spare.
 			for(int b = 1; b < lastFrame.Balls.Length; ++b)
 			{
-				if(lastFrame.Balls[b] == NUM_FRAMES && (lastFrame.Balls[b - 1] == NUM_FRAMES || (b == 2 && lastFrame.IsSpare)))
+				if(lastFrame.Balls[b] == 10 && (lastFrame.Balls[b - 1] == 10 || (b == 2 && lastFrame.IsSpare)))
 					++strikes;
 			}
 
@@ -348,13 +347,13 @@ namespace ShuffleBowling.Game
 			// Detects a maxed final frame: first ball a strike, frame total 20 and a third ball
 			// thrown (for example 10, 10, 0). It earns the spare cash and key even though the
 			// frame is not a spare.
-			bool bCurFrameMaxed = CurrentFrame.Balls[0] == NUM_FRAMES && CurrentFrame.FrameTotal == 20 && num_shots_total == 3;
+			bool bCurFrameMaxed = CurrentFrame.Balls[0] == 10 && CurrentFrame.FrameTotal == 20 && num_shots_total == 3;
 			if ((CurrentFrame.IsSpare && num_shots_total == 2) || bCurFrameMaxed)
 			{
 				exciterKey = "spare";
 				AwardCash((int)BowlingShell.GetParameterAsFloat("bowling_cash_spare"));
 			}
-			else if (last_shot == NUM_FRAMES)
+			else if (last_shot == 10)
 			{
 				exciterKey = "strike";
 				BowlingShell.AwardAchievement("x_marks_the_spot");
@@ -369,7 +368,7 @@ namespace ShuffleBowling.Game
 					// earlier frames.
 					for(int i = num_shots_total - 2; i >= 0; --i)
 					{
-						if(CurrentFrame.Balls[i] == NUM_FRAMES)
+						if(CurrentFrame.Balls[i] == 10)
 						{
 							--num_shots_total;
 							++strikes;
