@@ -47,7 +47,7 @@ namespace ShuffleBowling.Game
 		/// <summary>
 		/// The launch strip: the last 8 units at the front of the table.
 		/// </summary>
-		private const float FLICK_ZONE_LENGTH = 8.0f;
+		protected const float FLICK_ZONE_LENGTH = 8.0f;
 		/// <summary>
 		/// A press within this distance of the puck (on the table) picks it up.
 		/// </summary>

@@ -37,7 +37,7 @@ namespace ShuffleBowling.Game {
 		public override void Initialize () {
 			base.Initialize();
 			// An 8-unit strip just in front of the table front edge.
-			outOfBounds = new Rectangle( -TableWidth/2f, TableFrontZ-8f, TableWidth, 8f );
+			outOfBounds = new Rectangle( -TableWidth/2f, TableFrontZ-FLICK_ZONE_LENGTH, TableWidth, FLICK_ZONE_LENGTH );
 		}
 
 		public override void Reset ( bool fullReset ) {

@@ -187,7 +187,7 @@ namespace ShuffleBowling.Game
                 Prop prop = this.Props[i];
                 // Props more than 8 units behind the front edge are disabled on every reset, not
                 // only full resets.
-                if (prop.Position.Z > this.TableFrontZ - 8f) // disable temp props
+                if (prop.Position.Z > this.TableFrontZ - FLICK_ZONE_LENGTH) // disable temp props
                 {
                     prop.Enabled = false;
                 }

@@ -224,7 +224,7 @@ namespace ShuffleBowling.Game
                 Prop prop = Props[i];
                 // Props within 8 units of the front edge are disabled, so nothing is left in the
                 // flicking area for the new puck.
-                if (prop.Position.Z > TableFrontZ - 8.0f)
+                if (prop.Position.Z > TableFrontZ - FLICK_ZONE_LENGTH)
                     prop.Enabled = false;
             }
 
