@@ -184,9 +184,9 @@ namespace ShuffleBowling.Game
                         // Impact force is clamped to 10 and scaled to a volume from 0 to 1. For
                         // example, a force of 4 gives 0.4.
                         float pinMagnitude = Math.Min(force, 10f) / 10f;
-                        float pinPan = NoodlesSystem.Random(0, 40) / 100f;
+                        float pinPitch = NoodlesSystem.Random(0, 40) / 100f;
 
-                        PlaySound("pin_pin", pinMagnitude, pinPan);
+                        PlaySound("pin_pin", pinMagnitude, pinPitch);
                         if (++m_nextPinSound >= 8)
                         {
                             m_nextPinSound = 0;

@@ -69,22 +69,22 @@ namespace ShuffleBowling.Game {
 			Prop nearest = null;
 			// The box is only an approximation: transforming two corners does not give the true
 			// bounds of a rotated box.
-			float nearNum = int.MaxValue;
+			float nearestDist = int.MaxValue;
 
 			for ( int i = 0; i < Props.Count(); ++i ) {
-				var val = Props[ i ];
+				var prop = Props[ i ];
 				
-				var box = val.Model.GetBoundingBox();
-				var matrix = val.GetTransform();
+				var box = prop.Model.GetBoundingBox();
+				var matrix = prop.GetTransform();
 
 				box.Min = Vector3.Transform( box.Min, matrix );
 				box.Max = Vector3.Transform( box.Max, matrix );
 
 				// A negative distance stands for a miss here.
 				float dist = ray.Intersects( box );
-				if ( dist >= 0 && dist < nearNum ) {
-					nearNum = dist;
-					nearest = val;
+				if ( dist >= 0 && dist < nearestDist ) {
+					nearestDist = dist;
+					nearest = prop;
 					// Stops at the first hit in list order, which need not be the nearest prop.
 					break; // just return the front
 				}
@@ -125,10 +125,10 @@ namespace ShuffleBowling.Game {
 				Noodles.N3D.Renderer.DrawLine( v1, v2, red );
 			}
 			if ( SelectedProp != null ) {
-				var val = SelectedProp;
+				var prop = SelectedProp;
 
-				var box = val.Model.GetBoundingBox();
-				var matrix = val.GetWorldTransform();
+				var box = prop.Model.GetBoundingBox();
+				var matrix = prop.GetWorldTransform();
 
 				box.Min = Vector3.Transform( box.Min, matrix );
 				box.Max = Vector3.Transform( box.Max, matrix );
