@@ -94,7 +94,7 @@ namespace ShuffleBowling.Game
             MemoryStream imageStream = new MemoryStream();
 			image.SaveAsPng(imageStream.BaseStream(), image.Width, image.Height);
 			// Rewinds the stream so the PNG parser reads from the first byte.
-			imageStream.Seek(0, 0);
+			imageStream.Seek(0, SeekOrigin.Begin);
 
 			// load PNG from memory stream and add xml chunk
 			PNG png = new PNG(imageStream.BaseStream());
