@@ -64,7 +64,7 @@ namespace ShuffleBowling.Game
                 // Calculate the frame interactions
                 if (Balls.Length == 2)
                 {
-                    // Include be bonus balls needed for a Spare or a Strike.
+                    // Include the bonus balls needed for a Spare or a Strike.
                     // This should always end up being 10 points (since it is the difference of the spare/strike).
                     // We are doing the math explicitly just in case.
                     if (IsSpare || IsStrike)

@@ -185,7 +185,7 @@ namespace ShuffleBowling.Game
             for (int i = 0; i < c; i++)
             {
                 Prop prop = this.Props[i];
-                // Props more than 8 units behind the front edge are disabled on every reset, not
+                // Props within 8 units of the front edge are disabled on every reset, not
                 // only full resets.
                 if (prop.Position.Z > this.TableFrontZ - FLICK_ZONE_LENGTH) // disable temp props
                 {
@@ -422,7 +422,7 @@ namespace ShuffleBowling.Game
                 // zero.
                 return -1;
             }
-            // check the zone fixtures to see where though puck landed
+            // check the zone fixtures to see where the puck landed
             if (puck.Position.Z < BowlingShell.TableSurface.GetNodeMatrix("point4").M43)
             {
                 return 4;

@@ -197,7 +197,7 @@ namespace ShuffleBowling.Game {
 
 		protected override void OnPuckFlicked () {
 			base.OnPuckFlicked();
-			// Timeouts appear to be in milliseconds; a skip waits longer than a flick.
+			// Timeouts are in milliseconds; a skip waits longer than a flick.
 			m_actionTimeout = 2200;
 		}
 
