@@ -70,23 +70,19 @@ namespace Tests
                 InputManager.Update(time);
                 TouchCollection touches = touch.GetState();
                 Assert.Equal(1, touches.Count());
-                // The names the games test for a touch that just began.
-                Assert.Equal(TouchState.JustPressed, touches.Get(0).State);
-                Assert.Equal(TouchState.TouchBegin, touches.Get(0).State);
-                Assert.Equal(TouchState.New, touches.Get(0).State);
+                Assert.Equal(TouchState.Pressed, touches.Get(0).State);
 
                 AddEvent(panel, 7, TouchLocationState.Moved, new Vector2(130, 190), false);
                 InputManager.Update(time);
                 TouchLocation moved = touch.GetState().Get(0);
-                Assert.Equal(TouchState.Move, moved.State);
-                Assert.NotEqual(TouchState.New, moved.State);
+                Assert.Equal(TouchState.Moved, moved.State);
                 Assert.Equal(30, moved.X - moved.PreviousX);
                 Assert.Equal(-10, moved.Y - moved.PreviousY);
                 Assert.Equal(TouchState.Pressed, moved.PreviousState);
 
                 AddEvent(panel, 7, TouchLocationState.Released, new Vector2(130, 190), false);
                 InputManager.Update(time);
-                Assert.Equal(TouchState.Release, touch.GetState().Get(0).State);
+                Assert.Equal(TouchState.Released, touch.GetState().Get(0).State);
 
                 // A point the panel no longer reports is dropped.
                 InputManager.Update(time);

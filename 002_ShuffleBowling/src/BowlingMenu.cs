@@ -104,7 +104,7 @@ namespace ShuffleBowling
         {
             bool b = base.HandleTouch(gameTime, touch);
             // Clears selection on release so no button stays highlighted after the finger lifts.
-            if (touch.State == TouchState.Release)
+            if (touch.State == TouchState.Released)
                 selectedItem = null;
             return b;
         }

@@ -240,7 +240,7 @@ namespace ShuffleBowling.Menu
 			    if (Items["slider"].hasFocus && touches.Count() > 0)
 			    {
 			        var touch = touches.Get(0);
-			        if (touch.State != TouchState.New)
+			        if (touch.State != TouchState.Pressed)
 			        {
 				        // Slider position as a fraction from 0 at the near end to 1 at the far
 				        // end. Near sits 5.8 units in front of the table front, so the slider's
@@ -272,7 +272,7 @@ namespace ShuffleBowling.Menu
 			    if (Items["canvas"].hasFocus && touches.Count() > 0)
 			    {
 			        var touch = touches.Get(0);
-			        if (touch.State != TouchState.New)
+			        if (touch.State != TouchState.Pressed)
 			        {
 				        var drag = (touch.X - touch.PreviousX) * 0.25f;
 			        	// Each pixel dragged turns the camera 0.0025 radians around the Y axis,

@@ -92,11 +92,11 @@ namespace ShuffleBowling.Menu
 
 				switch (touch.State)
 				{
-				case TouchState.Press:
+				case TouchState.Pressed:
 					m_dragDx = 0;
 					break;
 				
-				case TouchState.Move:
+				case TouchState.Moved:
 					float dx = touch.X - touch.PreviousX;
 					
 					// A drag only starts moving the panel once the total travel passes 60 pixels,
@@ -112,7 +112,7 @@ namespace ShuffleBowling.Menu
 					
 					break;
 				
-				case TouchState.Release:
+				case TouchState.Released:
 					
 					m_dragDx = 0;
 
